@@ -1,0 +1,11 @@
+namespace FacebookXmpp {
+    /// <summary>
+    /// Presence states tracked for contacts.
+    /// </summary>
+    public enum Status
+    {
+        Offline,
+        Available,
+        Away
+    }
+}
