@@ -49,13 +49,13 @@ namespace FacebookXmpp
             if (_networkStream == null) 
                 _networkStream = new NetworkStream(_socket);
 
-            TlsProtocolHandler tlsHandler = new TlsProtocolHandler(_networkStream, _networkStream);
+            TlsProtocolHandler tlsHandler = new TlsProtocolHandler(_networkStream, _networkStream, new Org.BouncyCastle.Security.SecureRandom());
             
             tlsHandler.Connect(new CertificateValidator());
             
             _sslStream = new BouncySslStream(
-                tlsHandler.InputStream, 
-                tlsHandler.OutputStream
+                tlsHandler.Stream, 
+                tlsHandler.Stream
             );
 
             if (_sslStream != null)
@@ -69,7 +69,7 @@ namespace FacebookXmpp
 
             // Only the first resolved address is used; if none resolve, _socket stays null and
             // later calls on it fail.
-            IPAddress[] addresslist = Dns.GetHostByName("chat.facebook.com").AddressList;
+            IPAddress[] addresslist = Dns.GetHostByName(Host).AddressList;
             if (addresslist.Length == 0) return;
 
 
@@ -81,13 +81,22 @@ namespace FacebookXmpp
                 );
 
             //this will be your connection to the chat server
-            _socket.Connect(new IPEndPoint(addresslist[0].Address, 5222));
+            _socket.Connect(new IPEndPoint(addresslist[0].Address, Port));
         }
+
+        /// <summary>
+        /// The chat server; the environment variables SYVENIX_CHAT_HOST and SYVENIX_CHAT_PORT
+        /// point it elsewhere (an IPv4 address or host name).
+        /// </summary>
+        internal static string Host { get { return Environment.GetEnvironmentVariable("SYVENIX_CHAT_HOST") ?? "chat.facebook.com"; } }
+        internal static int Port { get { return int.Parse(Environment.GetEnvironmentVariable("SYVENIX_CHAT_PORT") ?? "5222"); } }
 
         public void Dispose()
         {
             if (_networkStream != null)
                 _networkStream.Dispose();
+            if (_socket != null)
+                _socket.Close();
         }
 
         public void Send(string text)
@@ -211,9 +220,29 @@ namespace FacebookXmpp
        
     }
 
-    internal class CertificateValidator : ICertificateVerifyer
+    /// <summary>
+    /// The TLS client of the handshake: it offers BouncyCastle's default suites and checks the
+    /// server's certificate chain and host name through IsValid.
+    /// </summary>
+    internal class CertificateValidator : DefaultTlsClient, TlsAuthentication
     {
         private const string ServerHostName = "chat.facebook.com";
+
+        public override TlsAuthentication GetAuthentication()
+        {
+            return this;
+        }
+
+        public void NotifyServerCertificate(Certificate serverCertificate)
+        {
+            if (!IsValid(serverCertificate.GetCertificateList()))
+                throw new TlsFatalAlert(AlertDescription.bad_certificate);
+        }
+
+        public TlsCredentials GetClientCredentials(Org.BouncyCastle.Crypto.Tls.CertificateRequest certificateRequest)
+        {
+            return null;
+        }
 
         /// <summary>
         /// Treats the first certificate as the server's and the rest as intermediates for chain

@@ -80,10 +80,9 @@ namespace FacebookXmpp
 
         public void SendMessage(Person person, string text)
         {
-            // The message is logged before the sign-in check, so it is recorded even when sending
-            // does not happen.
-            _stanzaStream.Dashboard.AddSent(person, text);
+            // The message is logged only once signed in, when it is sent.
             if (!EnsureAuthenticated()) return;
+            AddSent(person, text);
 
             _stanzaStream.ClearHandlers();
             _stanzaStream.AddHandler(new MessageSend(person, text));

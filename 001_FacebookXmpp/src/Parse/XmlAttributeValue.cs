@@ -42,7 +42,7 @@ namespace FacebookXmpp.Parse
                 if (parser.IsPaused) return this;
             }
 
-            _builder.Current.AddAttribute(_key, value);
+            _builder.Current.AddAttribute(_key, System.Net.WebUtility.HtmlDecode(value));
             return new XmlElementDefinition(this);
         }
     }

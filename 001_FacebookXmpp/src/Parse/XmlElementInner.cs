@@ -30,7 +30,8 @@ namespace FacebookXmpp.Parse
                 return this;
             }
 
-            _builder.Current.Value = parser.ConsumeTo(nextElementIndex);
+            // Entities such as &lt; are decoded, since sent text is escaped the same way.
+            _builder.Current.Value = System.Net.WebUtility.HtmlDecode(parser.ConsumeTo(nextElementIndex));
 
             return this;
         }

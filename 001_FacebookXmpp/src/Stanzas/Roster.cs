@@ -20,14 +20,13 @@ namespace FacebookXmpp.Stanzas
         public override void ProcessResponse(MessageData recieved)
         {
             Stream.RemoveHandler(this);
-            // A single item is stored as a MessageData, not a list, so a roster with one friend
-            // yields no friends here.
-            var responses = recieved.Path("query/item") as List<MessageData>;
+            var query = recieved.Path("query") as MessageData;
 
-            if (responses==null)
+            if (query==null)
                 return;
 
-            foreach (var response in responses)
+            // GetChildren gives the items whether the roster holds one friend or several.
+            foreach (var response in query.GetChildren().Where(c => c.Name == "item"))
             {
                 var person = new Person(Stream.Dashboard) { Name = response.Attributes["name"], Id = response.Attributes["jid"] };
                 // State is only marked Available when presence was seen before the roster arrived.
