@@ -48,6 +48,42 @@ namespace XFControls.Utils
     }
 
     /// <summary>
+    /// The imaging factory created from CLSID 327ABDA8-072B-11D3-9D7B-0000F81EF32E. Slots follow
+    /// the native vtable; only the two the code calls take parameters.
+    /// </summary>
+    [ComImport]
+    [ComVisible(true)]
+    [Guid("327ABDA7-072B-11D3-9D7B-0000F81EF32E")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    public interface IImagingFactory
+    {
+        UInt32 CreateImageFromStream();
+        UInt32 CreateImageFromFile([MarshalAs(UnmanagedType.LPWStr)] string filename, out IImage image);
+        UInt32 CreateImageFromBuffer(
+            [MarshalAs(UnmanagedType.LPArray)] byte[] buffer,
+            UInt32 size,
+            BufferDisposalFlag disposalFlag,
+            out IImage image);
+    }
+
+    /// <summary>
+    /// The native ImageInfo filled by IImage.GetImageInfo.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct ImageInfo
+    {
+        public Guid RawDataFormat;
+        public PixelFormatID PixelFormat;
+        public UInt32 Width;
+        public UInt32 Height;
+        public UInt32 TileWidth;
+        public UInt32 TileHeight;
+        public double Xdpi;
+        public double Ydpi;
+        public UInt32 Flags;
+    }
+
+    /// <summary>
     /// Same vtable-order rule as IImage; each method returns an HRESULT as UInt32, where zero means
     /// success.
     /// </summary>

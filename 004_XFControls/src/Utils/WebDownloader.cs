@@ -8,7 +8,6 @@ using System.Net;
 using System.IO;
 using ICSharpCode.SharpZipLib.GZip;
 using System.Threading;
-using OpenNETCF.Drawing;
 
 namespace XFControls.Utils
 {
@@ -317,10 +316,10 @@ namespace XFControls.Utils
 					len -= 4096;
 					if (callBack != null && callBack is EventHandler<PercentCompleteArgs>)
 					{
-						// After the last chunk len is zero or negative, so this can pass 100
-						// before the cast; 10000 bytes report 40, 81 and then 100 (from 100.96).
-						// An empty file never enters the loop and reports nothing.
-						double percentFinished = ((double)(binaryDataBuffer.Length - len) / (double)binaryDataBuffer.Length);
+						// After the last chunk len is zero or negative, which counts as all sent;
+						// 10000 bytes report 40, 81 and then 100. An empty file never enters the
+						// loop and reports nothing.
+						double percentFinished = ((double)(binaryDataBuffer.Length - Math.Max(len, 0)) / (double)binaryDataBuffer.Length);
 						percentFinished *= 100;
 						((EventHandler<PercentCompleteArgs>)callBack)(null,
 								new PercentCompleteArgs((int)percentFinished));

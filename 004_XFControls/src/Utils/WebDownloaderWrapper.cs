@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using XFControls.Utils;
-using XFGraphics;
+using GetImageDelegate = XFControls.Utils.XFGraphics.GetImageDelegate;
 
 namespace XFControls.Utils
 {

@@ -3,7 +3,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using OpenNETCF.Drawing;
 using System.Runtime.InteropServices;
 using System.IO;
 
@@ -112,7 +111,7 @@ namespace XFControls.Utils
 			BitmapData bitmapData;
 			imageBitmap.LockBits(ref rect, 0, PixelFormatID.PixelFormat16bppRGB565, out bitmapData);
 			Bitmap bitmap = new Bitmap((int)bitmapData.Width, (int)bitmapData.Height, PixelFormat.Format16bppRgb565);
-			BitmapData bmpData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ImageLockMode.WriteOnly,
+			System.Drawing.Imaging.BitmapData bmpData = bitmap.LockBits(new Rectangle(0, 0, bitmap.Width, bitmap.Height), System.Drawing.Imaging.ImageLockMode.WriteOnly,
 					PixelFormat.Format16bppRgb565);
 			// Copies Height * Stride bytes from the source; this assumes the destination stride is
 			// the same.

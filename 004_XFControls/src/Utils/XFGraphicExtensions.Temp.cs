@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using System.Drawing.Imaging;
 using XFControls.XFPanels;
 using XFControls.XFPanels.XFPanelItems;
-using XFControls.XFAccordians;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Drawing;

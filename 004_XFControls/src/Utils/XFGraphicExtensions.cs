@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using System.Drawing.Imaging;
 using XFControls.XFPanels;
 using XFControls.XFPanels.XFPanelItems;
-using XFControls.XFAccordians;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Drawing;
@@ -122,6 +121,18 @@ namespace XFControls.Utils
       // icon's own size.
       Icon icon = Icon.FromHandle(fileinfo.hIcon);
       g.DrawIcon(icon, rectangle.X, rectangle.Y);
+    }
+
+    /// <summary>
+    /// An item's unselected background: the style's colour, then its background image.
+    /// </summary>
+    public static void DrawBackground(this Graphics g, IXFItem item, XFItemStyle style, int x, int y, int width, int height)
+    {
+      if (style.BackgroundColor != Color.Empty)
+        using (SolidBrush brush = new SolidBrush(style.BackgroundColor))
+          g.FillRectangle(brush, x, y, width, height);
+      if (!string.IsNullOrEmpty(style.BackgroundImageString))
+        XFGraphics.DrawUIAlphaChannel(item, style.BackgroundImageString, g, new Rectangle(x, y, width, height));
     }
 
     public static int DrawString(this Graphics g, String text, Rectangle rectangle, XFItemStyle style)

@@ -46,7 +46,7 @@ namespace XFControls.Utils
                     try
                     {
                         if (string.IsNullOrEmpty(localPath))
-                            localPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+                            localPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                         xmlPath = localPath + "\\XFImageCache.xml";
                         if (File.Exists(xmlPath))
                             imageData = XDocument.Load(xmlPath);
@@ -72,15 +72,15 @@ namespace XFControls.Utils
             if (rec.Height == 800 && rec.Width == 480)
                 return (ScreenResolution)(_res = ScreenResolution.WVGA);
             if (rec.Height == 480 && rec.Width == 800)
-                return (ScreenResolution)(_res = ScreenResolution.WVGALandscape);
+                return (ScreenResolution)(_res = ScreenResolution.RotatedWVGA);
             if (rec.Height == 640 && rec.Width == 480)
                 return (ScreenResolution)(_res = ScreenResolution.VGA);
             if (rec.Height == 480 && rec.Width == 640)
-                return (ScreenResolution)(_res = ScreenResolution.VGALandscape);
+                return (ScreenResolution)(_res = ScreenResolution.RotatedVGA);
             if (rec.Height == 320 && rec.Width == 240)
                 return (ScreenResolution)(_res = ScreenResolution.QVGA);
             if (rec.Height == 240 && rec.Width == 320)
-                return (ScreenResolution)(_res = ScreenResolution.QVGALandscape);
+                return (ScreenResolution)(_res = ScreenResolution.RotatedQVGA);
             return ScreenResolution.Unknown;   
             
         }
@@ -339,8 +339,8 @@ namespace XFControls.Utils
             int imageWidthMinusOne = imageWidth - 1;
             int imageHeightMinusOne = imageHeight - 1;
 
-            BitmapData source = originalBitmap.LockBits(new Rectangle(0, 0, originalWidth, originalHeight), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
-            BitmapData target = rotatedBitmap.LockBits(new Rectangle(0, 0, rotatedBitmap.Width, rotatedBitmap.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
+            System.Drawing.Imaging.BitmapData source = originalBitmap.LockBits(new Rectangle(0, 0, originalWidth, originalHeight), System.Drawing.Imaging.ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
+            System.Drawing.Imaging.BitmapData target = rotatedBitmap.LockBits(new Rectangle(0, 0, rotatedBitmap.Width, rotatedBitmap.Height), System.Drawing.Imaging.ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
             int* sourcePtr = (int*)source.Scan0.ToPointer();
             int* targetPtr = (int*)target.Scan0.ToPointer();
 
@@ -685,7 +685,7 @@ namespace XFControls.Utils
                 do 
                 {
                     Assembly assembly = type.Assembly;
-                    memoryStream = (MemoryStream)assembly.GetManifestResourceStream(resource);
+                    memoryStream = ResourceStream(assembly, resource);
                     if (memoryStream != null || type.BaseType == typeof(object))
                         break;
                     type = type.BaseType;
@@ -742,6 +742,23 @@ namespace XFControls.Utils
             }                      
             return string.Empty;
         }
+        /// <summary>
+        /// An embedded resource as a MemoryStream, or null. The desktop runtime hands resources
+        /// out as an UnmanagedMemoryStream, where the device gave a MemoryStream.
+        /// </summary>
+        internal static MemoryStream ResourceStream(Assembly assembly, string name)
+        {
+            using (Stream stream = assembly.GetManifestResourceStream(name))
+            {
+                if (stream == null)
+                    return null;
+                MemoryStream memoryStream = new MemoryStream();
+                CopyStream(stream, memoryStream);
+                memoryStream.Position = 0;
+                return memoryStream;
+            }
+        }
+
         public static void CopyStream(Stream input, Stream output)
         {
             byte[] buffer = new byte[8192];

@@ -50,7 +50,7 @@ namespace XFControls.XFPanels {
 
 		public XFPanelAlphabetBar() {
 			InitializeComponent();
-			Width = XFGraphics.GetScreenResolutionNotRotated() == XFGraphics.ScreenResolution.QVGA ? 25 : 50;
+			Width = XFGraphics.GetScreenResolutionNotRotated() == ScreenResolution.QVGA ? 25 : 50;
 			// A space means no letter is selected, so PaintAlphaBar skips the popup.
 			_selLetter = ' ';
 
@@ -68,12 +68,12 @@ namespace XFControls.XFPanels {
 					fs.Read(buffer, 0, (int)fs.Length);
 				}
 			} else {
-				var stream = (MemoryStream)asm.GetManifestResourceStream(path);
+				var stream = XFGraphics.ResourceStream(asm, path);
 				if (stream == null) {
 					//load from the executing assembly
 					asm = Assembly.GetExecutingAssembly();
 					asmName = asm.GetName().Name;
-					stream = (MemoryStream)asm.GetManifestResourceStream(path);
+					stream = XFGraphics.ResourceStream(asm, path);
 					// If neither assembly has the resource, buffer stays null and only the gray
 					// strip is drawn.
 					if (stream == null) return;

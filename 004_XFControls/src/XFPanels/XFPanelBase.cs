@@ -493,10 +493,12 @@ namespace XFControls.XFPanels
         protected void onPaintInit(PaintEventArgs e)
         {
             // visibleHeight only grows. A taller clip drops the back buffer so it is rebuilt at
-            // the new height on the next paint.
-            if (visibleHeight >= e.ClipRectangle.Height)
+            // the new height on the next paint. The device clips a child's paint to its parent;
+            // the desktop does not, so the parent's height bounds the clip here.
+            int clipHeight = Parent != null ? Math.Min(e.ClipRectangle.Height, Parent.Height) : e.ClipRectangle.Height;
+            if (visibleHeight >= clipHeight)
                 return;
-            visibleHeight = e.ClipRectangle.Height;
+            visibleHeight = clipHeight;
             if (_offBitmap != null)
                 _offBitmap.Dispose();
             _offBitmap = null;
@@ -604,12 +606,12 @@ namespace XFControls.XFPanels
                 {
                     var assembly = GetType().Assembly;
                     var projectName = assembly.GetName().Name;
-                    var stream = (MemoryStream) assembly.GetManifestResourceStream(string.Format("{0}.Resources.{1}.png", projectName, name));
+                    var stream = XFGraphics.ResourceStream(assembly, string.Format("{0}.Resources.{1}.png", projectName, name));
                     if (stream == null)
                     {
                         assembly = Assembly.GetExecutingAssembly();
                         projectName = assembly.GetName().Name;
-                        stream = (MemoryStream) assembly.GetManifestResourceStream(string.Format("{0}.Resources.{1}.png", projectName, name));
+                        stream = XFGraphics.ResourceStream(assembly, string.Format("{0}.Resources.{1}.png", projectName, name));
                         if (stream == null)
                         {
                             return;
@@ -1560,6 +1562,7 @@ namespace XFControls.XFPanels
 
         protected override void Dispose(bool disposing)
         {
+            be = States.Destroy;
             if (disposing && (components != null))
             {
                 components.Dispose();

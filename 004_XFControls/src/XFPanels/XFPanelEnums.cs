@@ -13,7 +13,11 @@ namespace XFControls.XFPanels
         None = 0,
         ScrollPast = 1,
         Swipe = 2,
-        Shadow = 4
+        Shadow = 4,
+        /// <summary>A list fills its background with its BackColor.</summary>
+        BackgroundColor = 8,
+        /// <summary>A list fills its background with a gradient from white to its BackColor.</summary>
+        BackgroundGradient = 16
     }
 
     /// <summary>
@@ -32,7 +36,15 @@ namespace XFControls.XFPanels
         SlideLeft,
         SlideRight,
         Modal,
-        Effect
+        Effect,
+        /// <summary>A list item has the input focus, such as a text box being edited.</summary>
+        Selected,
+        /// <summary>A list has no item pressed.</summary>
+        Active,
+        /// <summary>A list item is pressed and has not turned into a scroll.</summary>
+        Dragging,
+        /// <summary>The panel is disposed.</summary>
+        Destroy
     }
 
     public enum XFModal

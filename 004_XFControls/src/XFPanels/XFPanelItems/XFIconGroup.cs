@@ -11,7 +11,11 @@ namespace XFControls.XFPanels.XFPanelItems
         Disabled,
         Selected,
         SlideRight,
-        SlideLeft
+        SlideLeft,
+        /// <summary>A press on an inline control of the item.</summary>
+        Control,
+        /// <summary>Painted without the selected look.</summary>
+        None
     }
 
     public enum XFItemType
@@ -19,7 +23,13 @@ namespace XFControls.XFPanels.XFPanelItems
         Display,
         Clickable,
         ClickableNonChange,
-        Swipable
+        Swipable,
+        Fixed,
+        Control,
+        List,
+        KeepStatic,
+        TextBox,
+        IndentedNoDescription
     }
 
 
@@ -44,7 +54,18 @@ namespace XFControls.XFPanels.XFPanelItems
         SlideLeft,
         SlideRight,
         Confirm,
-        CustomModal
+        CustomModal,
+        /// <summary>Nothing follows the click.</summary>
+        Idle,
+        /// <summary>The click changed nothing.</summary>
+        NoChange,
+        /// <summary>The item set a right panel: the list slides to it.</summary>
+        NewPanel,
+        /// <summary>The list's items changed: heights and buffers are rebuilt.</summary>
+        Refresh,
+        Custom,
+        /// <summary>A file was picked.</summary>
+        Iconic
     }
 
     public enum XFItemTextAlign
@@ -52,7 +73,8 @@ namespace XFControls.XFPanels.XFPanelItems
         Left,
         Right,
         Center,
-        Justified
+        Justified,
+        VCenter
     }
 
     public enum XFItemBackgroundAlign

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using XFControls.Utils;
-using XFControls.XUtils;
 
 
 namespace XFControls.XFPanels.XFPanelModals {

@@ -22,7 +22,8 @@ namespace XFControls.XFPanels.XFPanelModals
     {
         Yes,
         No,
-        Cancel
+        Cancel,
+        Alert
     }
 
     public delegate void ModalEventHandler(object sender, ModalEventArgs e);

@@ -80,6 +80,14 @@ namespace XFControls.XFPanels.XFPanelModals
                 Style.Dispose();
         }
 
+        /// <summary>
+        /// What a tap on the button answers; the Yes, No and Cancel buttons each give their own.
+        /// </summary>
+        public virtual XFModalClickResult GetClickResult()
+        {
+            return XFModalClickResult.Cancel;
+        }
+
         public int GetWidth()
         {
             if (_width > 0) return _width; 
