@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
 using XFControls;
+using XFControls.XFPanels;
 using XFControls.Utils;
 using System.Windows.Forms;
 
@@ -163,7 +164,7 @@ namespace XFSenseUI.XFItems
                     SecondaryText = e.Text;
                     // Keeps the chosen file's folder, so the next opening starts there:
                     // "\Docs\a.txt" gives "\Docs".
-                    _path = e.Text.Substring(0, e.Text.LastIndexOf('\\'));
+                    _path = e.Text.Substring(0, e.Text.LastIndexOfAny(new[] { '\\', '/' }));
                     RestoreMenuItems();
                     ScreenReturn();
                     OnClick();

@@ -78,17 +78,17 @@ namespace XFSenseUI.XFItems
             return _path;
         }
         /// <summary>
-        /// Files return Custom and up-one-level returns OpenFile, both left to the caller; only
-        /// directories open a subfolder panel here.
+        /// A file returns Iconic, the pick that the browser panel handles; up-one-level slides back
+        /// to the folder on the left; a directory opens a subfolder panel on the right.
         /// </summary>
         public override XFItemClickResult GetClickResult()
         {
             OnClick();
             if (Type == FileBrowserItemType.File)
-                return XFItemClickResult.Custom;
+                return XFItemClickResult.Iconic;
 
             if (Type == FileBrowserItemType.UpOneLevel)
-                return XFItemClickResult.OpenFile;
+                return XFItemClickResult.SlideRight;
             
             
             var panel = new SenseFileBrowserPanel(_path);
@@ -111,7 +111,7 @@ namespace XFSenseUI.XFItems
                 container.SetHeaderLeftButton(new XFButtonBack());
 
             }
-            return XFItemClickResult.Refresh;
+            return XFItemClickResult.NewPanel;
         }
 
         /// <summary>

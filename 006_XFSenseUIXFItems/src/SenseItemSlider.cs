@@ -106,7 +106,7 @@ namespace XFSenseUI.XFItems
             else
             {
                 g.DrawBackground(this, Style, 0, 0, GetWidth(false), GetHeight());
-                g.DrawBorders(Style, x, y, GetWidth(), GetHeight());
+                XFControlUtils.DrawBorders(Style, g, x, y, GetWidth(), GetHeight());
             }
 
             int width = GetWidth();

@@ -86,7 +86,7 @@ namespace XFSenseUI.XFItems
             // show the list's response.
             disposeBuffer();
 
-            MainPanel.ReceiveMouse(new Point(x, y), XFPanelMouseEvents.Click);
+            MainPanel.ReceiveMouse(new Point(x, y), XFPanelMouseEvents.Down);
             Parent.Invalidate();
         }
 
@@ -136,14 +136,14 @@ namespace XFSenseUI.XFItems
         public void SendMouseMove(int x, int y)
         {
             disposeBuffer();
-            MainPanel.ReceiveMouse(new Point(x, y), XFPanelMouseEvents.MouseMove);
+            MainPanel.ReceiveMouse(new Point(x, y), XFPanelMouseEvents.Move);
             Parent.Invalidate();
         }
 
         public void SendMouseUp(int x, int y)
         {
             disposeBuffer();
-            MainPanel.ReceiveMouse(new Point(x, y), XFPanelMouseEvents.MouseUp);
+            MainPanel.ReceiveMouse(new Point(x, y), XFPanelMouseEvents.Up);
             Parent.Invalidate();
         }
     }

@@ -9,9 +9,13 @@ using XFControls;
 using XFControls.XFPanels;
 using XFControls.XFPanels.XFPanelItems;
 using XFControls.XFPanels.XFPanelModals;
+using XFSenseUI;
+using XFSenseUI.XFItems;
+using XFSenseUI.XFItems.SenseControls;
 
-// Example of the control libraries: a WVGA screen with a header and a scrolling list holding a
-// loading row, text rows, a row that opens a bottom modal and a row that slides to a picture.
+// Example of the control libraries: a WVGA screen with a header and a scrolling list holding one
+// of each Sense item, then a loading row, a row that opens a bottom modal, a row that slides to a
+// picture and text rows, with the alphabet bar and the scrollbar.
 //   ControlsExample.exe [PICTURE_FILE]
 class ControlsExample : Form
 {
@@ -52,8 +56,12 @@ class ControlsExample : Form
         _container.SetHeader(_header);
         _container.SetHeaderText("XF controls");
 
-        var list = new XFPanelList { BackColor = Color.White, SavePanelAfterSlide = true };
+        Menu = new MainMenu();
+        Menu.MenuItems.Add(new MenuItem("Exit", (o, e) => Close()));
+        var list = new SenseListPanel { BackColor = Color.FromArgb(239, 235, 239), SavePanelAfterSlide = true };
+        list.Attributes = PanelAttributes.BackgroundGradient;
         _container.SetMainPanel(list);
+        AddSenseItems(list);
         list.Add(new XFItemLoading(new SlowWorker { List = list }));
 
         var modalRow = new XFItemSimpleText("Tap here for a bottom modal") { ItemType = XFItemType.Clickable };
@@ -75,6 +83,49 @@ class ControlsExample : Form
 
         _container.ShowScrollbar(true);
         _container.ShowAlphaBar(true);
+    }
+
+    void AddSenseItems(XFPanelList list)
+    {
+        list.Add(new SenseItemDivider { Text = "Sense items" });
+        var item = new SenseItem { MainText = "Sense item", SecondaryText = "Tap a row or a control" };
+        list.Add(item);
+        list.Add(new SenseItemSlider { MainText = "Slider (drag the dot)", Percent = 30 });
+        list.Add(new SenseItemNumber { MainText = "Number", SecondaryText = "Hold the counter, or tap the row", Value = 5, MinValue = 0, MaxValue = 99 });
+        list.Add(new SenseItemTextBox { Description = "Text box" });
+        list.Add(new SenseItemFileBrowser(Path.GetTempPath()) { MainText = "File browser", SecondaryText = "No file", Filter = "png,jpg" });
+        var dropDown = new SenseControlDropDown { Text = "Drop-down" };
+        dropDown.ItemType = XFItemType.Clickable;
+        dropDown.Click += (o, e) => list.AddEffect(new SenseControlDropDownEffect(300, 100, 0, dropDown.Text));
+        list.Add(dropDown);
+        var toggle = new SenseControlToggle();
+        var stages = new SenseControlThreeStageToggle();
+        var check = new SenseControlCheckbox();
+        foreach (IXFItem control in new IXFItem[] { toggle, stages, check })
+            list.Add(control);
+        var button = new SenseControlButton("Button: open the menu");
+        button.Clicked += (o, e) =>
+        {
+            var menu = new SenseMenu();
+            menu.MainPanel.Add(new SenseItem { MainText = "A menu row", SecondaryText = "Tap outside the menu to close it" });
+            list.ShowModal(menu);
+            menu.State = XFModalState.Expanding;
+        };
+        list.Add(button);
+        // The modal dims the screen and has no way to close (its buttons are never painted).
+        var modal = new SenseControlButton("Button: dim with the modal");
+        modal.Clicked += (o, e) => list.AddEffect(new SenseControlModal(SenseControlModalButtons.Ok) { Title = "Modal" });
+        list.Add(modal);
+
+        // The skins' images are blank placeholders, so this row shows the controls' states.
+        var timer = new System.Windows.Forms.Timer { Interval = 300, Enabled = true };
+        timer.Tick += (o, e) =>
+        {
+            string text = string.Format("Toggle {0}, three-stage {1}, check box {2}", toggle.Enabled ? "on" : "off", stages.Stage, check.Checked ? "checked" : "unchecked");
+            if (text == item.SecondaryText) return;
+            item.SecondaryText = text;
+            item.Invalidate(true);
+        };
     }
 
     void ShowPicture(XFPanelList list, string picture)

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using XFControls;
 using XFControls.Utils;
@@ -15,11 +16,17 @@ namespace SyveNix.Tests
     public class ListForm : Form
     {
         public readonly XFPanelContainer Container = new XFPanelContainer { Dock = DockStyle.Fill };
-        public readonly XFPanelList List = new XFPanelList();
+        public readonly XFPanelList List;
 
-        public ListForm()
+        public ListForm() : this(new XFPanelList())
         {
+        }
+
+        public ListForm(XFPanelList list)
+        {
+            List = list;
             ClientSize = new Size(480, 800);
+            Menu = new MainMenu();
             Controls.Add(Container);
             Container.SetMainPanel(List);
         }
@@ -33,8 +40,21 @@ namespace SyveNix.Tests
 
         public void Tap(int x, int y)
         {
-            List.ReceiveMouse(new Point(x, y), XFPanelMouseEvents.Down);
-            List.ReceiveMouse(new Point(x, y), XFPanelMouseEvents.Up);
+            Tap(List, x, y);
+        }
+
+        public static void Tap(XFPanelBase panel, int x, int y)
+        {
+            panel.ReceiveMouse(new Point(x, y), XFPanelMouseEvents.Down);
+            panel.ReceiveMouse(new Point(x, y), XFPanelMouseEvents.Up);
+        }
+
+        /// <summary>The top of an item in the list's client area.</summary>
+        public static int Top(XFPanelList list, IXFItem item)
+        {
+            var items = (System.Collections.Generic.List<IXFItem>)typeof(XFPanelList)
+                .GetField("_items", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(list);
+            return items.TakeWhile(i => i != item).Sum(i => i.GetHeight()) + list.VirtualLocation.Y;
         }
     }
 

@@ -10,8 +10,8 @@ namespace XFControls.XFPanels
     /// <summary>
     /// A scrolling list of items, stacked from the top. Each item is painted once into its own
     /// buffer and redrawn only when it is invalidated. A tap on an item selects it while pressed,
-    /// then acts on its click result: slide to the right or left panel, rebuild the list, or give
-    /// a text box the input focus (the list is then in the Selected state until OnBlur).
+    /// then acts on its click result: slide to the right or left panel, or give a text box the
+    /// input focus (the list is then in the Selected state until OnBlur).
     /// </summary>
     public class XFPanelList : XFPanelBase
     {
@@ -351,9 +351,6 @@ namespace XFControls.XFPanels
                         case XFItemClickResult.SlideRight:
                             if (LeftPanel != null)
                                 be = States.SlideRight;
-                            break;
-                        case XFItemClickResult.Refresh:
-                            Reset();
                             break;
                     }
                 if (item.ItemType == XFItemType.TextBox && be == States.Idle)

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using XFControls.Entities;
 using XFControls.Utils;
 using XFControls.XFPanels.XFPanelItems;
 using Rectangle = System.Drawing.Rectangle;

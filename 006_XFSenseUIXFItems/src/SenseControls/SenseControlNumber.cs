@@ -108,10 +108,10 @@ namespace XFSenseUI.XFItems.SenseControls
                     return;
 
                 Value += (_increase ? 1 : -1);
-                if (Value >= 10)
-                    Style.PaddingLeft = 10;
-                else if (Value >= 100)
+                if (Value >= 100)
                     Style.PaddingLeft = 0;
+                else if (Value >= 10)
+                    Style.PaddingLeft = 10;
                 else Style.PaddingLeft = 15;
 
                 Invalidate();

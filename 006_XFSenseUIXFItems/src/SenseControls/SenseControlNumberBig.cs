@@ -5,6 +5,7 @@ using System.Drawing;
 using XFControls.Utils;
 using System.Windows.Forms;
 using System.Threading;
+using XFControls.XFPanels;
 
 namespace XFSenseUI.XFItems.SenseControls
 {
@@ -118,18 +119,19 @@ namespace XFSenseUI.XFItems.SenseControls
             _increase = y < height;
 
             // Steps once every 200 ms while held. DoEvents lets mouse moves during the wait change
-            // direction. The loop ends only at a bound or when Parent is null or destroyed.
-            while (Parent!= null && Parent.State != States.Destroy)
+            // direction, and a release (OnMouseUp or OnBlur clears _down) ends the hold. The loop
+            // also ends at a bound or when Parent is null or destroyed.
+            while (_down && Parent!= null && Parent.State != States.Destroy)
             {
                 // Checks the next step before taking it, so Value stays within MinValue..MaxValue.
                 if (_increase && Value + 1 > MaxValue || !_increase && Value - 1 < MinValue)
                     return;
 
                 Value += (_increase ? 1 : -1);
-                if (Value >= 10)
-                    Style.PaddingLeft = 10;
-                else if (Value >= 100)
+                if (Value >= 100)
                     Style.PaddingLeft = 0;
+                else if (Value >= 10)
+                    Style.PaddingLeft = 10;
                 else Style.PaddingLeft = 15;
 
                 Invalidate();

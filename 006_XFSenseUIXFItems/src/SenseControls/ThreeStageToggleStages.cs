@@ -1,6 +1,5 @@
 using System.Drawing;
 using XFControls.Utils;
-using Rectangle = XFControls.Entities.Rectangle;
 
 namespace XFSenseUI.XFItems.SenseControls
 {

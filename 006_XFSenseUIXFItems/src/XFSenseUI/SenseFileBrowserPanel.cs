@@ -39,6 +39,7 @@ namespace XFSenseUI
         #region Fields
         private string _curDirectory;
         bool isTop;
+        bool _filled;
 
         #region Events
         public delegate void FileBrowserEventHandler(object sender, TextEventArgs args);
@@ -85,13 +86,13 @@ namespace XFSenseUI
             SenseFileBrowserPanel crt = this;
             string cdir = "\\";
 
-            string[] dirs = path.Split('\\');
+            string[] dirs = path.Split('\\', '/');
             foreach (string dir in dirs)
             {
                 if (!string.IsNullOrEmpty(dir))
                 {
                     cdir += dir + "\\";
-                    SenseFileBrowserPanel n = new SenseFileBrowserPanel(cdir);
+                    SenseFileBrowserPanel n = new SenseFileBrowserPanel(cdir) { Filter = Filter, Attributes = Attributes };
                     XFItemBackHeader header = new XFItemBackHeader();
 
                     n.AddHeaderItem(header);
@@ -114,14 +115,15 @@ namespace XFSenseUI
 
             _curState = States.Active;
 
+            be = States.SlideRight;
             prepSlideRight();
         }
 
         #region Overrides
         public override void PanelPaint(Graphics g)
         {
-            // A page holding at most a header item has not been filled yet.
-            if (_items.Count < 2)
+            // A page is filled once, on its first paint.
+            if (!_filled)
             {
                 fillPanel();
             }
@@ -141,10 +143,11 @@ namespace XFSenseUI
             IXFItem item = _selected;
             if (item != null && _curState == States.Dragging)
             {
-                XFItemClickResult res = item.GetClickResult();
+                XFItemClickResult res = GetClickResult(item);
 
                 // Iconic means a file was picked. Selected is raised here and on each browser page
-                // to the left, and each of those pages is disposed as the walk moves left.
+                // to the left, and each of those pages is disposed as the walk moves left; then, as
+                // in Close, this page slides back to the panel that opened the browser.
                 if (res == XFItemClickResult.Iconic)
                 {
                     if (Selected != null)
@@ -165,6 +168,7 @@ namespace XFSenseUI
                     }
 
                     _curState = States.Active;
+                    be = States.SlideRight;
                 }
             }
             base.OnMouseUp(e);
@@ -203,8 +207,10 @@ namespace XFSenseUI
             if (!string.IsNullOrEmpty(Filter))
                 filter.AddRange(Filter.Split(','));
 
+            _filled = true;
             if (!isTop)
                 this.Add(SenseItemFileBrowserItem.CreateUpOneLevel());
+            int rows = _items.Count;
 
             foreach (string d in dirs)
             {
@@ -220,8 +226,8 @@ namespace XFSenseUI
                     this.Add(new SenseItemFileBrowserItem(new FileInfo(f)));
             }
 
-            // Placeholder row when nothing besides a header was added.
-            if (_items.Count < 2)
+            // Placeholder row when the folder gave no rows.
+            if (_items.Count == rows)
                 this.Add("Folder is Empty");
         }
         #endregion

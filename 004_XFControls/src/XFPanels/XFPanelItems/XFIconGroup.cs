@@ -61,9 +61,6 @@ namespace XFControls.XFPanels.XFPanelItems
         NoChange,
         /// <summary>The item set a right panel: the list slides to it.</summary>
         NewPanel,
-        /// <summary>The list's items changed: heights and buffers are rebuilt.</summary>
-        Refresh,
-        Custom,
         /// <summary>A file was picked.</summary>
         Iconic
     }

@@ -1,0 +1,11 @@
+using XFControls.XFPanels;
+
+namespace XFSenseUI
+{
+    /// <summary>
+    /// Keeps XFPanelList's behaviour unchanged under this skin's name.
+    /// </summary>
+    public class SenseListPanel : XFPanelList
+    {
+    }
+}
