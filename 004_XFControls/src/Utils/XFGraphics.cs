@@ -622,6 +622,42 @@ namespace XFControls.Utils
             } 
         }
 
+        /// <summary>
+        /// Draws the picture at the url stretched into the rectangle; see DrawImage.
+        /// </summary>
+        public static void DrawIcon(IXFItem item, string url, Graphics g, Rectangle rec)
+        {
+            DrawImage(item, url, g, rec, false);
+        }
+
+        /// <summary>
+        /// Draws the picture at the url into the rectangle, centred at its own proportions when
+        /// maintainImgRatio is set. A picture not cached yet is queued for download and drawn
+        /// when the item paints again, which its arrival causes.
+        /// </summary>
+        public static void DrawImage(IXFItem item, string url, Graphics g, Rectangle rec, bool maintainImgRatio)
+        {
+            if (string.IsNullOrEmpty(url))
+                return;
+            string file;
+            if (!ImageCache.TryGetValue(url, out file) || !File.Exists(file))
+            {
+                AddToList(item, url, stream =>
+                {
+                    CacheImage(url, stream.ToArray());
+                    item.Invalidate();
+                });
+                return;
+            }
+            if (maintainImgRatio)
+            {
+                Size size = ImageHeader.GetDimensions(file);
+                rec = XFControlUtils.ScaleToFitInside(rec, new Rectangle(0, 0, size.Width, size.Height), true);
+            }
+            if (rec.Width > 0 && rec.Height > 0)
+                g.DrawUIFileAlphaChannel(file, rec);
+        }
+
         public static void AddToList(IXFItem item, string Uri, GetImageDelegate callback)
         {
             lock (_list)
@@ -786,6 +822,8 @@ namespace XFControls.Utils
             {
                 if ((child = ImageData.Root.Elements("image").FirstOrDefault(e => e.Attribute("uri").Value == uriEnc)) != null)
                 {
+                    // An entry from an earlier run is known to the cache from now on.
+                    ImageCache[uri] = child.Value;
                     DateTime temp = DateTime.Now;
                     try
                     {

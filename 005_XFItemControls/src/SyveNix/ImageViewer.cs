@@ -12,7 +12,6 @@ using XFItemControls.XFPanels.XFPanelItems;
 using Newtonsoft.Json.Linq;
 using FBEntities;
 using FBEntities.FBObjects;
-using XFControls.XFPanels.XFPanelItems.XFPanelImageItems;
 
 namespace SyveNix
 {

@@ -8,7 +8,8 @@ namespace XFControls.XFPanels.XFPanelItems {
     using FBEntities.FBObjects;
     using FBEntities.FBConnections;
     using System.Drawing.Imaging;
-    using SyveNix.Settings;
+    using XFControls.Utils;
+    using LocalizationStrings = SyveNix.Settings.LocalizationStrings;
 
     /// <summary>
     /// The Get*Height methods run the same steps, in the same order, as the matching Paint*
@@ -84,7 +85,7 @@ namespace XFControls.XFPanels.XFPanelItems {
             string iconurl = "";
             if (!string.IsNullOrEmpty(Post.icon)) iconurl = Post.icon;
             else iconurl = Post.from.ToPerson().Picture.url;
-            XFControls.XFGraphics.DrawIcon(item, iconurl, g, new Rectangle(Style.PaddingLeft, Style.PaddingTop, _pictureWidth, _pictureWidth));
+            XFGraphics.DrawIcon(item, iconurl, g, new Rectangle(Style.PaddingLeft, Style.PaddingTop, _pictureWidth, _pictureWidth));
         }
 
         /// <summary>
@@ -171,7 +172,7 @@ namespace XFControls.XFPanels.XFPanelItems {
         /// </summary>
         private static void drawPictures(XFItemPost item, FBPost Post, XFItemStyle Style, int currX, ref int currY, int width, Graphics g) {
             if (!string.IsNullOrEmpty(Post.link)) {
-                XFControls.XFGraphics.DrawImage(item, Post.picture, g, new Rectangle(currX, currY, _pictureWidth * 2, _pictureWidth * 2), true);
+                XFGraphics.DrawImage(item, Post.picture, g, new Rectangle(currX, currY, _pictureWidth * 2, _pictureWidth * 2), true);
                 currY = currY + (_pictureWidth * 2) + _lineSpace;
             }
         }
@@ -239,15 +240,16 @@ namespace XFControls.XFPanels.XFPanelItems {
                     else comments = string.Format("({0})" + LocalizationStrings.Comments, Post.comments.count);
 
                     string likes = "";
-                    if (Post.likes == 1) likes = string.Format("({0})" + LocalizationStrings.Like, Post.likes);
-                    else likes = string.Format("({0})" + LocalizationStrings.Likes, Post.likes);
+                    if (Post.PeopleWhoLiked.count == 1) likes = string.Format("({0})" + LocalizationStrings.Like, Post.PeopleWhoLiked.count);
+                    else likes = string.Format("({0})" + LocalizationStrings.Likes, Post.PeopleWhoLiked.count);
                     SizeF sizeOfCommentsNumber = g.MeasureString(comments, ActFont);
                     SizeF sizeOfLikesNumber = g.MeasureString(likes, ActFont);
 
                     bool draw = false;
-                    // The tap area reaches 10 pixels past the text on every side.
+                    // The tap area reaches 10 pixels past the text on every side; the likes follow
+                    // the comments text after a gap of a comment word's width.
                     if (Post.actions.Any(p => p.name == "Comment")) { draw = true; commentsRec = new Rectangle(currX - 10, currY - 10, (int)sizeOfCommentsNumber.Width + 20, (int)sizeOfCommentsNumber.Height + 20); g.DrawString(comments, ActFont, brush, currX, currY); }
-                    if (Post.actions.Any(p => p.name == "Like")) { draw = true; likesRec = new Rectangle((currX + (int)sizeOfCommentsWord.Width) + currX - 10, currY - 20, (int)sizeOfLikesNumber.Width + 20, (int)sizeOfLikesNumber.Height + 20); g.DrawString(likes, ActFont, brush, currX + sizeOfCommentsWord.Width + currX, currY); }
+                    if (Post.actions.Any(p => p.name == "Like")) { draw = true; likesRec = new Rectangle(currX + (int)(sizeOfCommentsNumber.Width + sizeOfCommentsWord.Width) - 10, currY - 10, (int)sizeOfLikesNumber.Width + 20, (int)sizeOfLikesNumber.Height + 20); g.DrawString(likes, ActFont, brush, currX + sizeOfCommentsNumber.Width + sizeOfCommentsWord.Width, currY); }
                     // Advance only when at least one count was drawn, so posts without actions
                     // leave no blank row.
                     if (draw) currY = currY + ((int)sizeOfCommentsWord.Height + _lineSpace);
