@@ -61,6 +61,7 @@ def person(uid):
 
 class Handler(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.0"
+    timeout = 20
 
     def log_message(self, fmt, *args):
         print("%s %s" % (self.command, self.path), flush=True)
@@ -378,7 +379,9 @@ def main():
     server = ThreadingHTTPServer(("127.0.0.1", args.port), Handler)
     context = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     context.load_cert_chain(args.cert, args.key)
-    server.socket = context.wrap_socket(server.socket, server_side=True)
+    # The handshake runs in each request's thread, so a client that stops midway holds up only
+    # its own connection.
+    server.socket = context.wrap_socket(server.socket, server_side=True, do_handshake_on_connect=False)
     print("PORT %d" % server.server_address[1], flush=True)
     server.serve_forever()
 

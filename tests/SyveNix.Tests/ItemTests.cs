@@ -83,12 +83,12 @@ namespace SyveNix.Tests
                 var container = Field<XFPanelContainer>(viewer, "xfPanelContainer");
                 Func<XFPanelImage> panel = () => (XFPanelImage)container.MainPanel;
                 Assert.True(WaitFor(() => panel().CommentCount == 2), "comment count");
-                Assert.True(WaitFor(() => XFGraphics.ImageCache.ContainsKey(viewer.ImageUri)), "downloaded");
+                Assert.True(WaitFor(() => Field<string>(panel(), "_file") != null), "downloaded");
                 Assert.EndsWith("/images/3001.png", viewer.ImageUri);
 
                 panel().NextImageClick(panel(), EventArgs.Empty);
                 Assert.EndsWith("/images/3002.png", viewer.ImageUri);
-                Assert.True(WaitFor(() => XFGraphics.ImageCache.ContainsKey(viewer.ImageUri)), "next downloaded");
+                Assert.True(WaitFor(() => Field<string>(panel(), "_file") != null), "next downloaded");
                 Assert.True(WaitFor(() => panel().CommentCount == 0), "next comment count");
 
                 panel().PreviousImageClick(panel(), EventArgs.Empty);

@@ -4,6 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 
+// Windows Forms under Mono does not take forms on several threads at once, so tests run in turn.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SyveNix.Tests
 {
     /// <summary>

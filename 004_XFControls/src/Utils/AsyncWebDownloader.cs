@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using ICSharpCode.SharpZipLib.GZip;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
@@ -98,6 +99,11 @@ namespace XFControls.Utils
                     using (StreamReader reader = new StreamReader((MemoryStream)body))
                         callback(reader.ReadToEnd(), e);
             }, data);
+            // Mono's web stack carries on its asynchronous work on the caller's synchronization
+            // context, so a request started on a UI thread would wait for that thread's message
+            // loop, and its callback would run there. It starts without one.
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
             try
             {
                 if (data != null)
@@ -108,6 +114,10 @@ namespace XFControls.Utils
             {
                 state.OnComplete(null, new SuccessEventArgs(false));
                 return null;
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
             }
         }
 
