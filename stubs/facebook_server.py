@@ -19,6 +19,7 @@ from urllib.parse import parse_qs, urlparse
 
 LOCK = threading.Lock()
 DB = {}
+CODES = {}
 NEXT = [9000]
 
 
@@ -131,6 +132,8 @@ class Handler(BaseHTTPRequestHandler):
             return self.image(parts[1])
         if parts == ["oauth", "access_token"]:
             return self.sign_in(fields)
+        if parts == ["oauth", "authorize"]:
+            return self.authorize(verb, fields)
         with LOCK:
             user = self.me(fields)
             if user is None:
@@ -144,13 +147,29 @@ class Handler(BaseHTTPRequestHandler):
                 return self.delete(parts, user)
             return self.graph_post(parts, fields, user)
 
-    # -- sign-in: the password grant answers like the Graph's old access_token endpoint
+    # -- sign-in: the password grant, or a code from the web dialog, answers like the Graph's old
+    # access_token endpoint
+    def login(self, fields):
+        email = fields.get("username") or fields.get("email")
+        user = next((u for u in DB.values() if u["kind"] == "users" and u["email"] == email), None)
+        return user if user is not None and fields.get("password") == user["password"] else None
+
     def sign_in(self, fields):
-        login = fields.get("username") or fields.get("email")
-        user = next((u for u in DB.values() if u["kind"] == "users" and u["email"] == login), None)
-        if user is None or fields.get("password") != user["password"]:
+        user = DB.get(CODES.pop(fields.get("code"), None)) if "code" in fields else self.login(fields)
+        if user is None:
             return self.error("Invalid username or password.")
         self.send(200, "access_token=" + user["token"] + "&expires=0", "text/plain")
+
+    def authorize(self, verb, fields):
+        user = self.login(fields) if verb == "POST" else None
+        if user is not None:
+            code = new_id()
+            CODES[code] = user["id"]
+            return self.send(302, b"", "text/html", [("Location", fields["redirect_uri"] + "?code=" + code)])
+        form = ('<html><body><form method="post"><input type="hidden" name="redirect_uri" value="%s">'
+                '<p>E-mail <input name="email"></p><p>Password <input name="password" type="password"></p>'
+                '<p><input type="submit" value="Log in"></p></form></body></html>') % fields.get("redirect_uri", "").replace('"', "&quot;")
+        self.send(200, form, "text/html")
 
     # -- reading
     def render(self, o, user):

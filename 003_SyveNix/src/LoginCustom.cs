@@ -10,6 +10,7 @@ using FBEntities;
 using XFControls;
 using System.Threading;
 using XFSenseUI.XFItems;
+using XFControls.Utils;
 
 namespace SyveNix
 {
@@ -82,9 +83,9 @@ namespace SyveNix
 
         public static string GetCurrent_Directory()
         {
-            // CodeBase holds the path of the running assembly; its directory is where the settings
-            // and debug files are kept.
-            return Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
+            // Location holds the path of the running assembly (CodeBase is a file: URL on the
+            // desktop); its directory is where the settings and debug files are kept.
+            return Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
         }
 
         /// <summary>
@@ -99,6 +100,9 @@ namespace SyveNix
             {
                 settings = XDocument.Load(settingsFileName);
                 tbPassword.Focus();
+
+                // The file outlives a session only when "remember" was checked at its close.
+                xfCheckBox.Checked = true;
 
                 /* if email doesnt exist, make it */
                 if (settings.Root.Descendants("email").Any())

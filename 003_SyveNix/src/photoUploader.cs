@@ -7,7 +7,7 @@ using FBEntities.FBObjects;
 using System.IO;
 using System.Threading;
 using FBEntities;
-using FBEntities.FacebookEntitites;
+using XFControls.Utils;
 
 namespace SyveNix
 {
@@ -27,16 +27,16 @@ namespace SyveNix
             xfPanelContainer.SetMainPanel(mainPanel);
             senseHeader.CenterText = Settings.LocalizationStrings.uploadPhotosHeader;
 
-            XFSenseUI.XFItems.SenseItemFileBrowser image = new XFSenseUI.XFItems.SenseItemFileBrowser() { MainText = Settings.LocalizationStrings.choosePicture, SecondaryText = Settings.LocalizationStrings.noPicture, Filter = Settings.pictureFileExtensions };
+            XFSenseUI.XFItems.SenseItemFileBrowser image = new XFSenseUI.XFItems.SenseItemFileBrowser() { MainText = Settings.LocalizationStrings.choosePicture, SecondaryText = Settings.LocalizationStrings.noPicture, Filter = Settings.pictureFileExtensions, MultiLine = true };
             XFSenseUI.XFItems.SenseItem upload = new XFSenseUI.XFItems.SenseItem() { MainText = Settings.LocalizationStrings.uploadPictureButton };
             XFSenseUI.XFItems.SenseItemSlider percCompSlider = new XFSenseUI.XFItems.SenseItemSlider() { MainText = Settings.LocalizationStrings.percentImageUpload, Percent = 0, ItemType = XFControls.XFPanels.XFPanelItems.XFItemType.IndentedNoDescription };
 
             XFControls.XFPanels.XFPanelItems.XFItemImageDisplay display = new XFControls.XFPanels.XFPanelItems.XFItemImageDisplay();
             image.Click += delegate(object o, EventArgs e)
             {
-                // The picker stores the chosen path in its secondary text; until a file is picked
-                // it holds the "no picture" caption, which fails this check, so nothing is
-                // previewed.
+                // The picker stores the chosen path in its secondary text, kept whole because the
+                // row is multi-line; until a file is picked it holds the "no picture" caption,
+                // which fails this check, so nothing is previewed.
                 if (File.Exists(image.SecondaryText))
                 {
                     display.LoadImage(image.SecondaryText);

@@ -422,7 +422,8 @@ namespace XFControls.Utils
 				{
 					if (wr != null)
 					{
-						using (Stream responseStream = wr.GetResponseStream())
+						// An error body is packed like any other answer.
+						using (Stream responseStream = AsyncWebDownloader.DeflateStream((HttpWebResponse)wr))
 						using (StreamReader responseReader = new StreamReader(responseStream))
 						{
 							string message = responseReader.ReadToEnd();

@@ -41,6 +41,8 @@ namespace XFControls.Utils
         {
             get
             {
+                // Downloads finishing together reach this at once; one loads the index.
+                lock (typeof(XFGraphics))
                 if (imageData == null)
                 {
                     try

@@ -492,6 +492,12 @@ namespace XFControls.XFPanels
         /// <param name="e"></param>
         protected void onPaintInit(PaintEventArgs e)
         {
+            // A panel given a new width, such as one that slid in, needs a buffer of that width.
+            if (_offBitmap != null && _offBitmap.Width != Width)
+            {
+                _offBitmap.Dispose();
+                _offBitmap = null;
+            }
             // visibleHeight only grows. A taller clip drops the back buffer so it is rebuilt at
             // the new height on the next paint. The device clips a child's paint to its parent;
             // the desktop does not, so the parent's height bounds the clip here.

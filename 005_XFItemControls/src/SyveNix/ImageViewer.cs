@@ -218,6 +218,9 @@ namespace SyveNix
 
         private void DownloadImage(object sender, EventArgs e)
         {
+            // The picture goes to the panel this download was started for, which may not be the
+            // main panel yet while it slides in.
+            XFPanelImage panel = (XFPanelImage)this._loading.Parent;
             try
             {
                 // A cached file is shown at once as a placeholder, but the download below still
@@ -226,8 +229,7 @@ namespace SyveNix
                 {
                     if (System.IO.File.Exists(XFGraphics.ImageCache[this.ImageUri]))
                     {
-                        ((XFPanelImage)this.xfPanelContainer.MainPanel).SetImage(
-                            XFGraphics.ImageCache[this.ImageUri]);
+                        panel.SetImage(XFGraphics.ImageCache[this.ImageUri]);
                     }
                 }
             }
@@ -240,8 +242,7 @@ namespace SyveNix
             if (bytes != null)
             {
                 XFGraphics.CacheImage(this.ImageUri, bytes);
-                ((XFPanelImage)this.xfPanelContainer.MainPanel).SetImage(
-                    XFGraphics.ImageCache[this.ImageUri], bytes);
+                panel.SetImage(XFGraphics.ImageCache[this.ImageUri], bytes);
             }
             // The loading item is released whether or not the download succeeded.
             if (this._loading != null) this._loading.Dispose();
