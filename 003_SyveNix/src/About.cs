@@ -27,8 +27,8 @@ namespace SyveNix
             this.lbAbout.Font = new Font("Tahoma", 10F, FontStyle.Regular);
             this.lbAbout.ForeColor = Color.White;
             this.lbAbout.Name = "lbAbout";
-            this.lbAbout.Text = "SyveNix\n\nA Facebook client for Windows Mobile: your news feed, photos and " +
-                                "albums, likes, comments and notifications, and photo uploads.";
+            this.lbAbout.Text = "SyveNix\n\nA Facebook client for Windows Mobile: your news feed, photos, " +
+                                "likes, comments and notifications, and photo uploads.";
             this.lbAbout.TextAlign = ContentAlignment.MiddleCenter;
             this.miBack.Text = "Back";
             this.miBack.Click += (o, e) => Close();

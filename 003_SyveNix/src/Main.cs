@@ -154,7 +154,7 @@ namespace SyveNix
         /// </summary>
         private void ShowComments(FBPhoto photo)
         {
-            var comments = new SenseListPanel { Attributes = PanelAttributes.BackgroundGradient, ScrollbarColor = Color.Gray };
+            var comments = new SenseListPanel { Width = _feed.Width, Attributes = PanelAttributes.BackgroundGradient, ScrollbarColor = Color.Gray };
             comments.AddHeaderItem(new XFItemBackHeader());
             if (photo.comments != null)
                 foreach (FBComment comment in photo.comments.data)

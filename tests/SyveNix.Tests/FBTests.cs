@@ -125,6 +125,11 @@ namespace SyveNix.Tests
                 notifications.ManualUpdate();
                 Assert.Equal(0, notifications.GetNumber());
                 Assert.Equal(0, notifications.GetNotifictaions().UnreadShares);
+                // Unread again for the program's tests.
+                new XFControls.Utils.WebDownloaderWrapper("https://graph." + SyveNix.Settings.Domain + ".com/" + first.id)
+                {
+                    PostData = { { "access_token", FBParseUtilities.authKeySplit }, { "unread", "1" } }
+                }.Post();
             }
         }
 

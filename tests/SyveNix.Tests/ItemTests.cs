@@ -21,18 +21,8 @@ namespace SyveNix.Tests
     {
         public ItemTests(FacebookServer server) { }
 
-        private static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        }
-
-        private static bool WaitFor(Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < 15000)
-                Application.DoEvents();
-            return done();
-        }
+        private static T Field<T>(object o, string name) { return UI.Field<T>(o, name); }
+        private static bool WaitFor(Func<bool> done) { return UI.WaitFor(done); }
 
         private static int NavyPixels(Bitmap b, Rectangle r)
         {

@@ -59,6 +59,56 @@ namespace SyveNix.Tests
         }
     }
 
+    /// <summary>Helpers for driving forms: private parts, waiting while the messages are pumped.</summary>
+    public static class UI
+    {
+        public static T Field<T>(object o, string name)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                if (f != null) return (T)f.GetValue(o);
+            }
+            throw new MissingFieldException(name);
+        }
+
+        public static object Call(object o, string method, params object[] args)
+        {
+            return o.GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(o, args);
+        }
+
+        public static bool WaitFor(Func<bool> done)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 15000)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return done();
+        }
+
+        /// <summary>
+        /// Runs the action when a form of type T opens, from a timer that keeps ticking in the
+        /// modal loop of a dialog.
+        /// </summary>
+        public static void WhenOpen<T>(Action<T> action, Func<T, bool> which = null) where T : System.Windows.Forms.Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (o, e) =>
+            {
+                foreach (System.Windows.Forms.Form f in System.Windows.Forms.Application.OpenForms)
+                    if (f is T && f.Visible && (which == null || which((T)f)))
+                    {
+                        timer.Dispose();
+                        action((T)f);
+                        return;
+                    }
+            };
+            timer.Start();
+        }
+    }
+
     /// <summary>A stand-in server process; its output lines are kept in Lines.</summary>
     public class Server : IDisposable
     {

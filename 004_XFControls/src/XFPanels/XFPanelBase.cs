@@ -1496,6 +1496,9 @@ namespace XFControls.XFPanels
                 case States.SlideLeft:
                     if (RightPanel == null)
                         return;
+                    // The panel sliding in takes this panel's width, which it keeps as the main
+                    // panel.
+                    RightPanel.Width = Width;
                     using (Bitmap bitmap = XFBitmapFactory.GetBitmap(Width, Screen.PrimaryScreen.WorkingArea.Height))
                     using (Graphics rightG = Graphics.FromImage(bitmap))
                     using (Graphics g = Graphics.FromImage(_slideBuffer))
@@ -1511,6 +1514,7 @@ namespace XFControls.XFPanels
                 case States.SlideRight:
                     if (LeftPanel == null)
                         return;
+                    LeftPanel.Width = Width;
                     using (Bitmap bitmap = XFBitmapFactory.GetBitmap(Width, Screen.PrimaryScreen.WorkingArea.Height))
                     using (Graphics rightG = Graphics.FromImage(bitmap))
                     using (Graphics g = Graphics.FromImage(_slideBuffer))

@@ -94,6 +94,16 @@ namespace XFControls.XFPanels
             base.Reset();
         }
 
+        /// <summary>
+        /// A list slid out of sight frees its items' buffers too, so it shows them afresh.
+        /// </summary>
+        protected override void Deflate()
+        {
+            foreach (IXFItem item in _items)
+                item.Deflate();
+            base.Deflate();
+        }
+
         protected override void OnParentChanged(EventArgs e)
         {
             base.OnParentChanged(e);

@@ -198,8 +198,10 @@ namespace XFSenseUI
             if (!Directory.Exists(_curDirectory))
                 _curDirectory = "\\";
 
-            string[] dirs = Directory.GetDirectories(_curDirectory);
-            string[] files = Directory.GetFiles(_curDirectory);
+            // The full form of the root "\" is "/" on the desktop, where "\" alone reads as a
+            // network path.
+            string[] dirs = Directory.GetDirectories(Path.GetFullPath(_curDirectory));
+            string[] files = Directory.GetFiles(Path.GetFullPath(_curDirectory));
 
             List<string> filter = new List<string>();
 
