@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts SyveNix as a user would, against the stand-ins on this machine: builds it, makes a
 # throwaway CA trusted only in a temporary HOME, starts the Facebook and chat stand-ins, points
-# the program at them and runs it on a WVGA (480x800) screen under xvfb-run.
+# the program at them and runs it on a WVGA (480x800) screen under xvfb-run, where
+# matchbox-window-manager, when installed, shows each form full-screen as the device does.
 #   ./start.sh [--display]     --display: show it on the current $DISPLAY instead
 # Sign in as sam@example.com with the password "secret" (stubs/facebook_data.json).
 set -euo pipefail
@@ -31,5 +32,6 @@ cd "$root/003_SyveNix/bin/Debug/net48"
 if [ "${1:-}" = "--display" ]; then
   mono SyveNix.exe
 else
-  xvfb-run -a -s "-screen 0 480x800x24" mono SyveNix.exe
+  xvfb-run -a -s "-screen 0 480x800x24" bash -c \
+    'command -v matchbox-window-manager >/dev/null && matchbox-window-manager -use_titlebar no & exec mono SyveNix.exe'
 fi
