@@ -48,7 +48,7 @@ namespace XFControls.Utils
                     try
                     {
                         if (string.IsNullOrEmpty(localPath))
-                            localPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                            localPath = XFControlUtils.GetCurrent_Directory();
                         xmlPath = localPath + "\\XFImageCache.xml";
                         if (File.Exists(xmlPath))
                             imageData = XDocument.Load(xmlPath);

@@ -200,8 +200,9 @@ namespace XFSenseUI
 
             // The full form of the root "\" is "/" on the desktop, where "\" alone reads as a
             // network path.
-            string[] dirs = Directory.GetDirectories(Path.GetFullPath(_curDirectory));
-            string[] files = Directory.GetFiles(Path.GetFullPath(_curDirectory));
+            string fullPath = Path.GetFullPath(_curDirectory);
+            string[] dirs = Directory.GetDirectories(fullPath);
+            string[] files = Directory.GetFiles(fullPath);
 
             List<string> filter = new List<string>();
 

@@ -273,9 +273,7 @@ namespace XFControls.XFPanels.XFPanelItems
 
         public virtual void Dispose()
         {
-            if (Buffer != null)
-                Buffer.Dispose();
-            Buffer = null;
+            Deflate();
             if (Disposed != null)
                 Disposed(this, EventArgs.Empty);
         }
