@@ -18,8 +18,8 @@ namespace SyveNix
     /// <summary>
     /// The screen after sign-in: the signed-in user's news feed, one row a post, under the
     /// notification banner. A photo post opens the photo viewer, whose comments answer shows the
-    /// photo's comments; a tap on a post's likes likes it. The menu opens the photo upload, or
-    /// closes the screen.
+    /// comments of the photo it shows; a tap on a post's likes likes it. The menu opens the photo
+    /// upload, or closes the screen.
     /// </summary>
     public class Main : Form
     {
@@ -146,7 +146,15 @@ namespace SyveNix
                 return;
             using (var viewer = new ImageViewer(photo))
                 if (viewer.ShowDialog() == DialogResult.Yes)
+                {
+                    // The viewer may have stepped to another photo of the album.
+                    if (viewer.PhotoId != photo.id)
+                    {
+                        photo = new FBPhoto { id = viewer.PhotoId };
+                        photo.Parse();
+                    }
                     ShowComments(photo);
+                }
         }
 
         /// <summary>

@@ -184,17 +184,33 @@ namespace SyveNix.Tests
             using (Main main = OpenMain(out feed))
             {
                 XFItemPost photo = Items(feed).OfType<XFItemPost>().Single(p => p.Post.type == "photo");
-                string shown = null;
-                UI.WhenOpen<ImageViewer>(viewer =>
+                var container = UI.Field<XFPanelContainer>(main, "xfPanelContainer");
+                var shown = new List<string>();
+                // Opens the viewer, steps through the album, answers "comments", reads the comments
+                // shown and slides back to the feed.
+                Func<string[], string[]> commentsAfter = steps =>
                 {
-                    shown = viewer.ImageUri;
-                    viewer.DialogResult = DialogResult.Yes;
-                });
-                Tap(feed, photo, new Point(250, 10));
-                Assert.EndsWith("/images/3001.png", shown);
-                var comments = (XFPanelList)UI.Field<XFPanelContainer>(main, "xfPanelContainer").MainPanel;
-                Assert.Equal(new[] { "Beautiful light", "I want to go there" },
-                    Items(comments).OfType<XFItemPost>().Select(p => p.Post.message));
+                    UI.WhenOpen<ImageViewer>(viewer =>
+                    {
+                        shown.Add(viewer.ImageUri);
+                        UI.WaitFor(() => UI.Field<JArray>(viewer, "_album") != null && !UI.Field<WebDownloaderWrapper>(viewer, "_albumWrapper").IsDownloading);
+                        foreach (string step in steps) UI.Call(viewer, step);
+                        shown.Add(viewer.ImageUri);
+                        viewer.DialogResult = DialogResult.Yes;
+                    });
+                    Tap(feed, photo, new Point(250, 10));
+                    var comments = (XFPanelList)container.MainPanel;
+                    Assert.NotSame(feed, comments);
+                    string[] messages = Items(comments).OfType<XFItemPost>().Select(p => p.Post.message).ToArray();
+                    comments.EnableSlide();
+                    Assert.True(UI.WaitFor(() => container.MainPanel == feed), "back to the feed");
+                    return messages;
+                };
+                Assert.Equal(new[] { "Beautiful light", "I want to go there" }, commentsAfter(new[] { "NextImage", "PreviousImage" }));
+                Assert.Empty(commentsAfter(new[] { "NextImage" }));
+                Assert.EndsWith("/images/3001.png", shown[0]);
+                Assert.EndsWith("/images/3001.png", shown[1]);
+                Assert.EndsWith("/images/3002.png", shown[3]);
             }
         }
 

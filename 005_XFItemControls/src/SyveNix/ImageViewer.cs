@@ -24,6 +24,15 @@ namespace SyveNix
         private WebDownloaderWrapper _albumWrapper;
         private JArray _album;
         private int _curIndex;
+
+        /// <summary>
+        /// The id of the photo shown: the album's current one once the album has loaded.
+        /// </summary>
+        public string PhotoId
+        {
+            get { return this._album == null ? this._photo.id : this._album[_curIndex]["object_id"].ToString(); }
+        }
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && this.components != null)
