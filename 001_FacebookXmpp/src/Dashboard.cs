@@ -42,7 +42,7 @@ namespace FacebookXmpp
             WorkerState = _=> { };
         }
 
-        public System.Text.StringBuilder Debug {get { return _stanzaStream.Debug;} }
+        public System.Text.StringBuilder Debug {get { return _stanzaStream == null ? new StringBuilder() : _stanzaStream.Debug;} }
 
         public void Authenticate() 
         { 

@@ -128,7 +128,7 @@ namespace SyveNix.Tests
         }
 
         [Fact]
-        public void RosterWithOneFriendAndDisposeClosesTheSocket()
+        public void RosterWithOneFriendPresenceAndDisposeClosesTheSocket()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -144,6 +144,15 @@ namespace SyveNix.Tests
             roster.ProcessResponse(xml.Sequence.ConsumeClosedElement());
             Assert.Equal("Alice", d.Friends.Single().Name);
             Assert.Equal(new[] { "G" }, d.Groups);
+
+            var presence = new Presence(null);
+            stream.AddHandler(presence);
+            xml.Add("<presence from=\"-101@x\"/><presence from=\"-101@x\" type=\"unavailable\"/>");
+            presence.ProcessResponse(xml.Sequence.ConsumeClosedElement());
+            Assert.Equal(Status.Available, d.Friends.Single().State);
+            presence.ProcessResponse(xml.Sequence.ConsumeClosedElement());
+            Assert.Equal(Status.Offline, d.Friends.Single().State);
+            Assert.Empty(d.Online);
 
             stream.Dispose();
             peer.ReceiveTimeout = 2000;
@@ -162,6 +171,14 @@ namespace SyveNix.Tests
             Assert.Equal("message", m.Name);
             Assert.Equal("a&b", m.Attributes["from"]);
             Assert.Equal("1 < 2", ((MessageData)m.Path("body")).Value);
+
+            xml.Add("<?xml version='1.0'");
+            xml.Add("?><query>\n <item a=\"1\"/>\n <item a=\"2\"/>\n</query>");
+            Assert.Equal(2, xml.Sequence.ConsumeClosedElement().GetChildren().Count());
+
+            var parser = new StringParser();
+            parser.Add("ab");
+            Assert.False(parser.IsNext('b'));
         }
 
         [Fact]

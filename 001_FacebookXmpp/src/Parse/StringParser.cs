@@ -80,7 +80,7 @@ namespace FacebookXmpp.Parse
         }
         public bool IsNext(char c)
         {
-            return _streamText.IndexOf(c, _index) != -1;
+            return _index < _streamText.Length && _streamText[_index] == c;
         }
         public void Consume(string text)
         {

@@ -30,8 +30,11 @@ namespace FacebookXmpp.Parse
                 return this;
             }
 
-            // Entities such as &lt; are decoded, since sent text is escaped the same way.
-            _builder.Current.Value = System.Net.WebUtility.HtmlDecode(parser.ConsumeTo(nextElementIndex));
+            // Entities such as &lt; are decoded, since sent text is escaped the same way. Text
+            // between children, such as indentation, does not replace the children already read.
+            string text = System.Net.WebUtility.HtmlDecode(parser.ConsumeTo(nextElementIndex));
+            if (!_builder.Current.HasChildren)
+                _builder.Current.Value = text;
 
             return this;
         }

@@ -16,9 +16,12 @@ namespace FacebookXmpp.Parse
                 return this;
 
             parser.Consume("<?");
-            // A processing instruction with no "?>" in the buffer stops parsing with null.
+            // A processing instruction with no "?>" in the buffer yet waits for more input.
             if (parser.Find("?>") == -1)
-                return null;
+            {
+                parser.Pause();
+                return this;
+            }
 
             parser.ConsumeTo(parser.Find("?>"));
             parser.Consume("?>");

@@ -26,18 +26,23 @@ namespace FacebookXmpp.Stanzas
         public override void ProcessResponse(MessageData recieved)
         {
             string fromId = recieved.Attributes["from"];
+            // A friend who signs off sends type="unavailable" and leaves Online.
+            string type;
+            bool unavailable = recieved.Attributes.TryGetValue("type", out type) && type == "unavailable";
+            if (unavailable)
+                Stream.Dashboard.Online.Remove(fromId);
             // Online keeps one entry per sender; a repeated presence is not added twice.
-            if (!Stream.Dashboard.Online.Contains(fromId))
+            else if (!Stream.Dashboard.Online.Contains(fromId))
                 Stream.Dashboard.Online.Add(fromId);
 
             Person person = Stream.Dashboard.Friends.FirstOrDefault(p => p.Id == fromId);
             if (person != null)
             {
                 // Received someone was online, well they are!
-                person.State = Status.Available;
+                person.State = unavailable ? Status.Offline : Status.Available;
 
                 MessageData show = recieved.Path("show") as MessageData;
-                if (show != null)
+                if (show != null && !unavailable)
                 {
                     // Only "away" is recognised; any other show value counts as Available.
                     if (show.Value.ToString() == "away")
