@@ -143,7 +143,7 @@ class Handler(BaseHTTPRequestHandler):
             parts = [user["id"] if p == "me" else p for p in parts]
             if verb == "GET":
                 return self.graph_get(parts, fields, user)
-            if verb == "DELETE":
+            if verb == "DELETE" or fields.get("method") == "delete":
                 return self.delete(parts, user)
             return self.graph_post(parts, fields, user)
 

@@ -97,6 +97,11 @@ namespace SyveNix.Tests
             delete.BeginDelete();
             Assert.True(done.WaitOne(10000));
             Assert.True(FBParseUtilities.HasError(new XFControls.Utils.WebDownloaderWrapper("https://graph." + SyveNix.Settings.Domain + ".com/" + post.id + "?" + FBParseUtilities.authKey).Download()));
+
+            // The same downloader sent as a POST deletes too.
+            FBPost other = NewWallPost("Delete me by POST");
+            other.Delete().Post();
+            Assert.True(FBParseUtilities.HasError(new XFControls.Utils.WebDownloaderWrapper("https://graph." + SyveNix.Settings.Domain + ".com/" + other.id + "?" + FBParseUtilities.authKey).Download()));
         }
 
         [Fact]
@@ -125,6 +130,12 @@ namespace SyveNix.Tests
                 notifications.ManualUpdate();
                 Assert.Equal(0, notifications.GetNumber());
                 Assert.Equal(0, notifications.GetNotifictaions().UnreadShares);
+                using (var allRead = new FBNotifications())
+                {
+                    allRead.ManualUpdate();
+                    Assert.NotEmpty(allRead.GetNotificationList());
+                }
+                Assert.Equal(1, new FBNotificationObject(JObject.Parse(@"{""messages"": {""unread"": 1}, ""pokes"": {}, ""shares"": {}}")).UnreadMessages);
                 // Unread again for the program's tests.
                 new XFControls.Utils.WebDownloaderWrapper("https://graph." + SyveNix.Settings.Domain + ".com/" + first.id)
                 {
@@ -178,6 +189,18 @@ namespace SyveNix.Tests
             Assert.Equal(DateTimeKind.Utc, person.updated_time.Kind);
             Assert.Equal("Pat", person.significant_other.name);
             Assert.Equal("Shop", person.work.Single().name);
+            Assert.Null(new FBPhoto("https://www.facebook.com/photo.php").ToPost().picture);
+
+            // A download that gets no answer leaves the object as it was.
+            string domain = SyveNix.Settings.Domain;
+            SyveNix.Settings.Domain = "stub@localhost:1/fb";
+            try
+            {
+                var comment = new FBComment { id = "4001", message = "kept" };
+                comment.Parse();
+                Assert.Equal("kept", comment.message);
+            }
+            finally { SyveNix.Settings.Domain = domain; }
         }
     }
 }

@@ -38,8 +38,7 @@ namespace FBEntities.FBObjects {
         }
 
         /// <summary>
-        /// Unlike FBEvent.Parse, an empty download reaches JObject.Parse, which fails on empty
-        /// input.
+        /// As in FBEvent.Parse, an empty or failed download leaves the comment unchanged.
         /// </summary>
         public void Parse() {
             if (string.IsNullOrEmpty(this.id)) return;
@@ -47,6 +46,7 @@ namespace FBEntities.FBObjects {
             string url = string.Format("https://graph.{0}.com/{1}?{2}", SyveNix.Settings.Domain, this.id, FBParseUtilities.authKey);
             var webr = new WebDownloaderWrapper(url);
             string json = webr.Download();
+            if (string.IsNullOrEmpty(json)) return;
             var obj = JObject.Parse(json);
             this.Parse(obj);
         }

@@ -36,11 +36,10 @@ namespace FBEntities.FBObjects {
                 return;
             }
 
-            // These arrays are read without a null check, so a reply carrying the three sections
-            // but no request array fails in the loops below.
-            var friend_requests = (obj["friend_requests"] as JArray);
-            var group_invites = (obj["group_invites"] as JArray);
-            var event_invites = (obj["event_invites"] as JArray);
+            // A missing request array counts as an empty one.
+            var friend_requests = (obj["friend_requests"] as JArray) ?? new JArray();
+            var group_invites = (obj["group_invites"] as JArray) ?? new JArray();
+            var event_invites = (obj["event_invites"] as JArray) ?? new JArray();
 
             // Each value is read only when present, so a missing key leaves 0.
             if (messages["unread"] != null) this.UnreadMessages = (int)messages["unread"];

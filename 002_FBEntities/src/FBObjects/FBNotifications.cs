@@ -125,17 +125,17 @@ namespace FBEntities.FBObjects {
                 list.Add(no);
             }
 
-            // A change is detected only through the unread count; a new list with the same unread
-            // count is discarded.
+            // The fetched list is always kept; a change, which raises the events, is detected only
+            // through the unread count.
             int count = _list.Where(i => i.unread == 1).Count();
             int newCount = list.Where(i => i.unread == 1).Count();
+            this._list = list;
             if (count == newCount) {
                 return;
             }
 
             // Show is true only when unread entries increased, e.g. 2 to 3, not 3 to 2.
             this.Show = (count < newCount);
-            this._list = list;
             if (this.ListUpdated != null) this.ListUpdated(this, new EventArgs());
             if (this.Updated != null) this.Updated(this, new EventArgs());
         }

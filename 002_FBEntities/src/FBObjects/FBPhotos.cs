@@ -76,7 +76,9 @@ namespace FBEntities.FBObjects
             var url = "https://graph." + SyveNix.Settings.Domain + ".com/" + id + "?" + FBParseUtilities.authKey;
             var downloader = new XFControls.Utils.WebDownloaderWrapper(url);
             var res = downloader.Download();
-            // A failed download leaves res empty and JObject.Parse then throws.
+            // A failed download leaves res empty and the photo unchanged.
+            if (String.IsNullOrEmpty(res))
+                return;
             var o = JObject.Parse(res);
             Parse(o);
         }
@@ -91,7 +93,8 @@ namespace FBEntities.FBObjects
                 id = id,
                 from = from,
                 link = link,
-                picture = images.First().source,
+                // A photo without images, such as one built from a link without fbid, keeps its picture.
+                picture = images.Count > 0 ? images.First().source : picture,
                 created_time = created_time,
                 type = "Photo",
                 actions = new List<FBAction>

@@ -132,6 +132,8 @@ namespace FBEntities.FBObjects
             var url = "https://graph." + SyveNix.Settings.Domain + ".com/" + id + "?" + FBParseUtilities.authKey;
             var downloader = new XFControls.Utils.WebDownloaderWrapper(url);
             var res = downloader.Download();
+            if (String.IsNullOrEmpty(res))
+                return;
             var o = JObject.Parse(res);
             Parse(o);
         }
@@ -153,6 +155,8 @@ namespace FBEntities.FBObjects
             var url = "https://graph." + SyveNix.Settings.Domain + ".com/" + id + "?" + FBParseUtilities.authKey;
             var downloader = new XFControls.Utils.WebDownloaderWrapper(url);
             var res = downloader.Download();
+            if (String.IsNullOrEmpty(res))
+                return;
             var o = JObject.Parse(res);
             Parse(o);
             if (loop)
@@ -178,13 +182,15 @@ namespace FBEntities.FBObjects
         }
 
         /// <summary>
-        /// Only sends the token as POST data; nothing here marks it as a delete call.
+        /// Sends the token and method=delete, so the call deletes whether it goes as DELETE
+        /// (BeginDelete) or as POST.
         /// </summary>
         public WebDownloaderWrapper Delete()
         {
             string access_token = FBParseUtilities.authKeySplit;
             var data = new Dictionary<string, string>();
             data.Add("access_token", access_token);
+            data.Add("method", "delete");
             var dl = new WebDownloaderWrapper(String.Format("https://graph." + SyveNix.Settings.Domain + ".com/{0}", id))
                     {
                         PostData = data
