@@ -53,16 +53,17 @@ namespace SyveNix
                     Application.DoEvents();
                     EventHandler<PercentCompleteArgs> perc = delegate(object percSender, PercentCompleteArgs percComp)
                                                                  {
-                                                                     // Raised by the upload on a pool thread and written
-                                                                     // straight to the slider, not marshalled through
-                                                                     // Invoke like the result below.
-                                                                     percCompSlider.Percent = percComp.Percent;
+                                                                     // Raised by the upload on a pool thread and marshalled
+                                                                     // to the slider through Invoke like the result below.
+                                                                     Invoke(new Action(delegate() { percCompSlider.Percent = percComp.Percent; }));
                                                                  };
 
                     WaitCallback wc = delegate(object v)
                     {
                         // The upload runs on a thread-pool thread at lowered priority so the UI
-                        // thread keeps drawing while the file is sent.
+                        // thread keeps drawing while the file is sent; the priority is restored
+                        // after it for the pool's later work.
+                        ThreadPriority priority = Thread.CurrentThread.Priority;
                         Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
                         // The result flag is computed here, off the UI thread; only the message
                         // boxes and the preview reset are marshalled back with Invoke.
@@ -78,6 +79,7 @@ namespace SyveNix
                                     display.ClearImage();
                                 }
                             }));
+                        Thread.CurrentThread.Priority = priority;
                     };
                     // Queueing returns at once, so the wait cursor below is cleared before the
                     // upload finishes; the slider is the only progress sign.

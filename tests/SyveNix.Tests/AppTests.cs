@@ -238,6 +238,9 @@ namespace SyveNix.Tests
                 bool told = false;
                 UI.WhenOpen<Form>(box => { told = true; box.Close(); }, messageBox);
                 Tap(list, send, new Point(100, 10));
+                // The progress reaches the slider only through the UI thread's messages.
+                System.Threading.Thread.Sleep(1500);
+                Assert.Equal(0, Items(list).OfType<SenseItemSlider>().Single().Percent);
                 Assert.True(UI.WaitFor(() => told), "result shown");
                 Assert.Equal(100, Items(list).OfType<SenseItemSlider>().Single().Percent);
             }
