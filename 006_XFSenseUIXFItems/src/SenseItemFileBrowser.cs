@@ -162,6 +162,9 @@ namespace XFSenseUI.XFItems
             panel.Selected += (o, e) =>
                 {
                     SecondaryText = e.Text;
+                    // The row is measured and painted again with the chosen path.
+                    _height = 0;
+                    Invalidate();
                     // Keeps the chosen file's folder, so the next opening starts there:
                     // "\Docs\a.txt" gives "\Docs".
                     _path = e.Text.Substring(0, e.Text.LastIndexOfAny(new[] { '\\', '/' }));

@@ -121,12 +121,13 @@ namespace XFSenseUI.XFItems
             if (!String.IsNullOrEmpty(Icon)) nextX += _iconSize + Style.PaddingLeft;
 
             Size textStringSize = new Size();
+            string mainText = MainText;
             if (!String.IsNullOrEmpty(MainText))
             {
-                // MainText is overwritten with its shortened form, so once cut it stays cut even
-                // if the item gets wider.
+                // Only the painted title is shortened; MainText keeps its whole text for a wider
+                // item.
                 textStringSize = XFControlUtils.GetEllipsisStringMeasure(width - nextX - Style.PaddingRight, MainText, Style.TextFont);
-                MainText = XFControlUtils.EllipsisWord(width - nextX - Style.PaddingRight, MainText, Style.TextFont);
+                mainText = XFControlUtils.EllipsisWord(width - nextX - Style.PaddingRight, MainText, Style.TextFont);
             }
 
             int textY = (GetHeight() >> 1) - (textStringSize.Height >> 1) + y;
@@ -145,7 +146,7 @@ namespace XFSenseUI.XFItems
                 if (!String.IsNullOrEmpty(MainText))
                     using (SolidBrush brush = new SolidBrush(Style.SelectedTextColor))
                     {
-                        g.DrawString(MainText, Style.SelectedTextFont, brush, nextX, textY);
+                        g.DrawString(mainText, Style.SelectedTextFont, brush, nextX, textY);
                     }
                 if (!String.IsNullOrEmpty(_percentText))
                     using (SolidBrush brush = new SolidBrush(Style.SelectedSecondaryTextColor))
@@ -158,7 +159,7 @@ namespace XFSenseUI.XFItems
                 if (!String.IsNullOrEmpty(MainText))
                     using (SolidBrush brush = new SolidBrush(Style.TextColor))
                     {
-                        g.DrawString(MainText, Style.TextFont, brush, nextX, textY);
+                        g.DrawString(mainText, Style.TextFont, brush, nextX, textY);
                     }
                 if (!String.IsNullOrEmpty(_percentText))
                     using (SolidBrush brush = new SolidBrush(Style.SecondaryTextColor))

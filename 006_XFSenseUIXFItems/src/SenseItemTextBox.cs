@@ -87,6 +87,7 @@ namespace XFSenseUI.XFItems
         public override void ResetHeight()
         {
             _height = -1;
+            _descRec = Rectangle.Empty;
         }
 
         public override void ItemPaint(Graphics g, int x, int y)

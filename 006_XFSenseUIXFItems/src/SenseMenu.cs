@@ -66,7 +66,7 @@ namespace XFSenseUI.XFItems
             XFGraphics.DrawUIAlphaChannel(this, "menu", g, new Rectangle(dex, y, rec.Width, rec.Height));
 
             // The list is painted into a white off-screen bitmap sized by MainPanel.Width and
-            // _height, then copied at the padding offset.
+            // _height, then copied at the padding offset from the given position.
             using (var bm = XFBitmapFactory.GetBitmap(MainPanel.Width, _height))
             {
                 using (Graphics glocal = Graphics.FromImage(bm))
@@ -76,7 +76,7 @@ namespace XFSenseUI.XFItems
                     MainPanel.PanelPaint(glocal);
                 }
 
-                g.DrawImage(bm, Style.PaddingLeft, Style.PaddingTop);
+                g.DrawImage(bm, x + Style.PaddingLeft, y + Style.PaddingTop);
             }
         }
 

@@ -25,6 +25,16 @@ namespace SyveNix.Tests
             ListForm.Tap(form.List, x, ListForm.Top(form.List, item) + y);
         }
 
+        private static byte[] Png(System.Drawing.Bitmap bitmap)
+        {
+            using (bitmap)
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                return stream.ToArray();
+            }
+        }
+
         [Fact]
         public void FileBrowserListsAFolderAndPicksAFile()
         {
@@ -38,6 +48,7 @@ namespace SyveNix.Tests
                 var browser = new SenseItemFileBrowser(dir) { MainText = "Choose", SecondaryText = "none", Filter = "png,jpg" };
                 form.List.Add(browser);
                 Tap(form, browser, 50, 10);
+                byte[] unpicked = Png(form.Snapshot());
 
                 var page = (SenseFileBrowserPanel)form.Container.MainPanel;
                 page.PanelPaint(System.Drawing.Graphics.FromImage(new System.Drawing.Bitmap(10, 10)));
@@ -48,6 +59,7 @@ namespace SyveNix.Tests
                 ListForm.Tap(page, 50, ListForm.Top(page, rows.Single(r => r.MainText == "a.png")) + 5);
                 Assert.Equal(Path.Combine(dir, "a.png"), browser.SecondaryText.Replace('\\', '/').Replace("//", "/"));
                 Assert.Same(form.List, form.Container.MainPanel);
+                Assert.NotEqual(unpicked, Png(form.Snapshot()));
             }
         }
 
@@ -66,6 +78,44 @@ namespace SyveNix.Tests
                 Assert.Equal(3, number.Value);
                 Tap(form, number, x, top + control.Height - 5);
                 Assert.Equal(0, number.Value);
+
+                // The big counter steps while held and stops at the release.
+                var big = new SenseControlNumberBig { Value = 5, MaxValue = 30 };
+                form.List.AddEffect(big);
+                var at = new System.Drawing.Point(big.ItemRectangle.X + 5, big.ItemRectangle.Y + 2);
+                var release = new System.Windows.Forms.Timer { Interval = 500 };
+                release.Tick += (o, e) => { release.Dispose(); form.List.ReceiveMouse(at, XFPanelMouseEvents.Up); };
+                release.Start();
+                form.List.ReceiveMouse(at, XFPanelMouseEvents.Down);
+                Assert.InRange(big.Value, 6, 12);
+            }
+        }
+
+        [Fact]
+        public void TextBoxMasksAPasswordAndTheMenuPaintsItsListWhereItIsDrawn()
+        {
+            Func<string, byte[]> masked = text =>
+            {
+                var box = new SenseControlTextBox { Text = text };
+                box.TextBox.PasswordChar = '*';
+                var bitmap = new System.Drawing.Bitmap(300, 100);
+                using (var g = System.Drawing.Graphics.FromImage(bitmap)) box.ItemPaint(g, 0, 0);
+                return Png(bitmap);
+            };
+            Assert.Equal(masked("iii"), masked("WWW"));
+
+            var menu = new SenseMenu();
+            var row = new XFItemSimpleText("row");
+            row.Style.BackgroundColor = System.Drawing.Color.Red;
+            menu.MainPanel.Add(row);
+            using (var bitmap = new System.Drawing.Bitmap(480, 800))
+            {
+                using (var g = System.Drawing.Graphics.FromImage(bitmap))
+                {
+                    menu.GetHeight();
+                    menu.ItemPaint(g, 0, 300);
+                }
+                Assert.Equal(System.Drawing.Color.Red.ToArgb(), bitmap.GetPixel(240, 300 + menu.Style.PaddingTop + 3).ToArgb());
             }
         }
 

@@ -61,7 +61,7 @@ namespace XFSenseUI.XFItems.SenseControls
         {
             base.OnMouseMove(x, y);
 
-            if (x > 0 && x < ItemRectangle.Width)
+            if (x >= 0 && x < ItemRectangle.Width)
             {
                 // Linear mapping, so x 100 on a 200-wide track gives 50.
                 Percent = x * 100 / ItemRectangle.Width;

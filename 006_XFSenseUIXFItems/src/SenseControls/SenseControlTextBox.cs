@@ -82,8 +82,9 @@ namespace XFSenseUI.XFItems.SenseControls
             int width = GetWidth() - (Style.PaddingLeft + Style.PaddingRight);
             int height = GetHeight() - Style.PaddingTop;
 
-            // _passChar is read from the TextBox only in OnFocus, so masking takes effect after
-            // the first focus.
+            // The mask character is read from the TextBox at each paint, so a password is masked
+            // before the first focus too.
+            _passChar = TextBox.PasswordChar;
             if (_passChar == 0) g.DrawString(Text, new Rectangle(Style.PaddingLeft + x, Style.PaddingTop + y - 5, width, height), Style);
             else
             {
@@ -169,11 +170,11 @@ namespace XFSenseUI.XFItems.SenseControls
 
         private void StyleModify()
         {
-            int width = GetWidth();
-            if (SendButton) width -= _sendButtonSize;
-
             // The item's size comes from the "textbox" image, not from the font.
             ItemRectangle = XFGraphics.GetImageRec(this, "textbox");
+
+            int width = GetWidth();
+            if (SendButton) width -= _sendButtonSize;
 
             int txtHeight = Style.TextFont.MeasureString("text", new Rectangle(0, 0, width, 0)).Height;
 

@@ -223,9 +223,10 @@ namespace XFSenseUI
             foreach (string f in files)
             {
                 // The extension is the text after the last dot, in lower case. An entry matches
-                // when it ends with it, so "txt" and ".txt" both match "a.TXT".
+                // when it is that extension, with or without its dot, so "txt" and ".txt" both
+                // match "a.TXT".
                 string ext = f.Split('.').Last().ToLower();
-                if (filter.Count == 0 || filter.Any(x => x.EndsWith(ext)))
+                if (filter.Count == 0 || filter.Any(x => x.TrimStart('.') == ext))
                     this.Add(new SenseItemFileBrowserItem(new FileInfo(f)));
             }
 
