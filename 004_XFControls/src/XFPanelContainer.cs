@@ -108,7 +108,7 @@ namespace XFControls
         {
             // The old main panel is disposed only when nothing chains to its right and it is not
             // marked to be kept after sliding.
-            if (mainPanel.RightPanel == null && !mainPanel.SavePanelAfterSlide)
+            if (mainPanel != panel && mainPanel.RightPanel == null && !mainPanel.SavePanelAfterSlide)
                 mainPanel.Dispose();
 
             mainPanel = panel;
@@ -180,8 +180,9 @@ namespace XFControls
             if (header != null)
             {
                 // The button's Parent is set only when a header exists, so buttons given before
-                // SetHeader are dropped.
-                button.Parent = header;
+                // SetHeader are dropped; null clears the button.
+                if (button != null)
+                    button.Parent = header;
                 header.RightButton = button;
                 header.Invalidate();
             }

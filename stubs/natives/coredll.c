@@ -1,6 +1,7 @@
 /* Stand-in for the Windows CE coredll.dll functions XFControls imports: BitBlt, AlphaBlend and
- * GradientFill draw with cairo on the HDC's context; GetDC, SelectObject, DeleteDC, DeleteObject
- * and DrawText measure text the way GDI+ draws it; SHGetFileInfo hands out a file or folder icon.
+ * GradientFill draw with cairo on the HDC's context; GetDC, SelectObject, ReleaseDC, DeleteDC,
+ * DeleteObject and DrawText measure text the way GDI+ draws it; SHGetFileInfo hands out a file or
+ * folder icon, which DestroyIcon frees.
  * Mono loads it as libcoredll.so from the folder of XFControls.dll. */
 #include <math.h>
 #include <pthread.h>
@@ -151,6 +152,13 @@ int DeleteDC(void *hdc)
 	return i < MAX_DCS;
 }
 
+/* A DC from GetDC comes back through ReleaseDC; DeleteDC frees it the same way. */
+int ReleaseDC(void *hwnd, void *hdc)
+{
+	(void)hwnd;
+	return DeleteDC(hdc);
+}
+
 /* The text comes as UTF-8 (Mono's default string marshalling), nCount in UTF-16 units. */
 int utf8_to_utf16(const char *in, uint16_t *out, int max)
 {
@@ -214,7 +222,7 @@ typedef struct {
 	uint16_t szTypeName[80];
 } SHFILEINFO;
 
-/* A 32 px icon, drawn once: a white page or a yellow folder. The caller never frees it. */
+/* A 32 px icon: a white page or a yellow folder. The caller frees it with DestroyIcon. */
 static GpBitmap *make_icon(int folder)
 {
 	GpBitmap *bitmap = NULL;
@@ -242,8 +250,6 @@ static GpBitmap *make_icon(int folder)
 
 void *SHGetFileInfo(const char *path, uint32_t attributes, SHFILEINFO *info, unsigned size, unsigned flags)
 {
-	static GpBitmap *icons[2];
-	static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 	struct stat st;
 	char *unix_path;
 	int folder, i;
@@ -261,12 +267,13 @@ void *SHGetFileInfo(const char *path, uint32_t attributes, SHFILEINFO *info, uns
 	if (i != 0)
 		return NULL;
 	folder = S_ISDIR(st.st_mode);
-	pthread_mutex_lock(&lock);
-	if (!icons[folder])
-		icons[folder] = make_icon(folder);
-	pthread_mutex_unlock(&lock);
-	info->hIcon = icons[folder];
+	info->hIcon = make_icon(folder);
 	info->iIcon = folder;
 	info->dwAttributes = folder ? 0x10 : 0x80;
 	return (void *)1;
+}
+
+int DestroyIcon(void *icon)
+{
+	return icon && GdipDisposeImage(icon) == 0;
 }

@@ -71,8 +71,10 @@ namespace SyveNix.Tests
         [Fact]
         public void ListPaintsItemsWhereTheyAreLaidOut()
         {
+            XFPanelList list;
             using (var form = new ListForm())
             {
+                list = form.List;
                 var row = Row("first", Color.Red);
                 form.List.Add(row);
                 form.List.Add(Row("second", Color.Lime));
@@ -83,6 +85,101 @@ namespace SyveNix.Tests
                     Assert.Equal(Color.Lime.ToArgb(), shot.GetPixel(400, first + 5).ToArgb());
                     Assert.Equal(Color.White.ToArgb(), shot.GetPixel(400, 2 * first + 50).ToArgb());
                 }
+            }
+            // Disposed with its form, the list stops its repaint timer.
+            Assert.False(UI.Field<Timer>(list, "_invalidateTimer").Enabled);
+        }
+
+        [Fact]
+        public void ScrollbarHidesAndTheAlphabetBarTakesATapBelowItsLastLetter()
+        {
+            using (var form = new ListForm())
+            {
+                for (int i = 0; i < 80; i++)
+                    form.List.Add(Row("row " + i, Color.White));
+                form.List.Resize();
+                form.List.ScrollbarColor = Color.Red;
+                form.List.ShowScrollbar(true);
+                Func<bool> barShown = () => { using (Bitmap shot = form.Snapshot()) return shot.GetPixel(form.List.Width - 2, 10).ToArgb() == Color.Red.ToArgb(); };
+                Assert.True(barShown());
+                form.List.ShowScrollbar(false);
+                Assert.False(barShown());
+
+                char letter = ' ';
+                form.List.ShowAlphaBar(true);
+                UI.Field<XFPanelAlphabetBar>(form.List, "_alphabar").LetterChanged += c => letter = c;
+                var below = new Point(form.List.Width - 2, form.Container.Height + 50);
+                form.List.ReceiveMouse(below, XFPanelMouseEvents.Down);
+                form.List.ReceiveMouse(below, XFPanelMouseEvents.Up);
+                Assert.Equal('Z', letter);
+            }
+        }
+
+        [Fact]
+        public void ImagePanelDrawsTheNewestPicture()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            Action<Color> save = color =>
+            {
+                using (var source = new Bitmap(40, 60))
+                {
+                    using (Graphics g = Graphics.FromImage(source)) g.Clear(color);
+                    source.Save(file, ImageFormat.Png);
+                }
+            };
+            using (var form = new ListForm())
+            using (var target = new Bitmap(form.Container.Width, form.Container.Height))
+            using (Graphics g = Graphics.FromImage(target))
+            {
+                var panel = new XFPanelImage();
+                form.Container.SetMainPanel(panel);
+                Func<int> middle = () => { panel.PanelPaint(g); return target.GetPixel(target.Width / 2, target.Height / 2).ToArgb(); };
+
+                // Not there yet at the first paint, then downloaded; then another picture.
+                panel.SetImage(file);
+                Assert.Equal(Color.Black.ToArgb(), middle());
+                save(Color.Blue);
+                Assert.Equal(Color.Blue.ToArgb(), middle());
+                save(Color.Red);
+                panel.SetImage(file);
+                Assert.Equal(Color.Red.ToArgb(), middle());
+            }
+        }
+
+        [Fact]
+        public void ExpanderReportsOneReleasePerStretch()
+        {
+            using (var form = new ListForm())
+            {
+                var expander = new XFItemExpander { Threshold = 60, Max = 200, PreThresholdText = "Pull", PostThresholdText = "Release" };
+                form.List.Add(expander);
+                int released = 0;
+                expander.ReleasePostThreshold += (o, e) => released++;
+                expander.SetHeight(100);
+                form.List.ReceiveMouse(new Point(5, 5), XFPanelMouseEvents.Down);
+                form.List.ReceiveMouse(new Point(5, 5), XFPanelMouseEvents.Up);
+                form.List.ReceiveMouse(new Point(5, 5), XFPanelMouseEvents.Down);
+                form.List.ReceiveMouse(new Point(5, 5), XFPanelMouseEvents.Up);
+                Assert.Equal(1, released);
+            }
+        }
+
+        [Fact]
+        public void BottomModalWrapsItsTextInsideItsPadding()
+        {
+            var modal = new XFControls.XFPanels.XFPanelModals.XFModalBottom { Text = string.Join(" ", Enumerable.Repeat("words", 60)) };
+            int width = Screen.PrimaryScreen.WorkingArea.Width;
+            using (var target = new Bitmap(width, modal.GetHeight()))
+            {
+                using (Graphics g = Graphics.FromImage(target))
+                {
+                    g.Clear(Color.White);
+                    modal.ItemPaint(g, 0, 0);
+                }
+                int textBottom = modal.GetHeight() - 2 * modal.Style.PaddingBottom;
+                for (int x = width - modal.Style.PaddingRight; x < width; x++)
+                    for (int y = 5; y < textBottom; y++)
+                        Assert.True(target.GetPixel(x, y).R > 128, "text at " + x + "," + y);
             }
         }
 
@@ -146,6 +243,25 @@ namespace SyveNix.Tests
         public void AMissingImageFileIsAFileNotFound()
         {
             Assert.Throws<FileNotFoundException>(() => XFGraphics.CreateThumbnailFromFile("/no/such/picture.png", 10, 10));
+            Assert.Equal(Rectangle.Empty, XFGraphics.GetImageRec("no-such-image"));
+        }
+
+        [Fact]
+        public void ImagesTakeTheScreensVariantAndRoundedGradientsKeepTheirInside()
+        {
+            // Resources/probe.png is 1x1, the VGA and WVGA variants 2x2.
+            Assert.Equal(new Size(2, 2), XFGraphics.GetImageRec(this, "probe").Size);
+
+            using (var target = new Bitmap(100, 60))
+            {
+                using (Graphics g = Graphics.FromImage(target))
+                {
+                    g.Clear(Color.White);
+                    g.DrawRoundedRectangleGradiantFill(Color.Red, Color.Blue, new Rectangle(0, 0, 100, 60), 10);
+                }
+                Color middle = target.GetPixel(50, 30);
+                Assert.True(middle.R > 60 && middle.B > 60 && middle.G < 60, "middle " + middle);
+            }
         }
     }
 }

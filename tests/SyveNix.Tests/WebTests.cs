@@ -104,6 +104,8 @@ namespace SyveNix.Tests
             Assert.Contains("name=\"source\"; filename=\"" + Path.GetFileName(file) + "\"", answer);
             Assert.Contains(new string('x', 10000), answer);
             Assert.Equal(new[] { 40, 81, 100 }, percents);
+            // No server answers: an empty result, not an exception.
+            Assert.Equal("", WebDownloader.GetFileQueryResponse(new Dictionary<string, string>(), new FileInfo(file), "application/octet-stream", "http://127.0.0.1:1/upload", null));
         }
 
         [Fact]

@@ -16,51 +16,54 @@ namespace XFControls.Utils
 
         public static void log(string message, DebugType type)
         {
-            // The local is named File, so the static File class must be written fully qualified
-            // below.
-            string File = XFControlUtils.GetCurrent_Directory() + "\\Debug.xml";
-
-            XDocument Doc = null;
-            if (System.IO.File.Exists(File))
-            {
-                try
-                {
-                    // The lock covers only the load and the save separately; two callers can both
-                    // load before either saves, and one message is then lost.
-                    lock (_logInfoLock)
-                    {
-                        Doc = XDocument.Load(File);
-                    }
-                }
-                catch (XmlException)
-                {
-                    // An unreadable or malformed log is replaced by an empty one, discarding its
-                    // earlier entries.
-                    Doc = new XDocument(
-                        new XDeclaration("1.0", "utf-8", "yes"),
-                        new XElement("debug"
-                        )
-                    );
-                }
-            }
-            else
-            {
-                Doc = new XDocument(
-                         new XDeclaration("1.0", "utf-8", "yes"),
-                        new XElement("debug"
-                        )
-                    );
-            }
-
-
-            Doc.Root.Add(new XElement("message",
-                new XAttribute("type", type.ToString()),
-                new XAttribute("date", DateTime.Now.ToString()),
-                message)
-            );
+            // One lock covers the load, the new message and the save, so two callers at once
+            // both keep their messages.
             lock (_logInfoLock)
             {
-                Doc.Save(File);
+                // The local is named File, so the static File class must be written fully qualified
+                // below.
+                string File = XFControlUtils.GetCurrent_Directory() + "\\Debug.xml";
+
+                XDocument Doc = null;
+                if (System.IO.File.Exists(File))
+                {
+                    try
+                    {
+                        lock (_logInfoLock)
+                        {
+                            Doc = XDocument.Load(File);
+                        }
+                    }
+                    catch (XmlException)
+                    {
+                        // An unreadable or malformed log is replaced by an empty one, discarding its
+                        // earlier entries.
+                        Doc = new XDocument(
+                            new XDeclaration("1.0", "utf-8", "yes"),
+                            new XElement("debug"
+                            )
+                        );
+                    }
+                }
+                else
+                {
+                    Doc = new XDocument(
+                             new XDeclaration("1.0", "utf-8", "yes"),
+                            new XElement("debug"
+                            )
+                        );
+                }
+
+
+                Doc.Root.Add(new XElement("message",
+                    new XAttribute("type", type.ToString()),
+                    new XAttribute("date", DateTime.Now.ToString()),
+                    message)
+                );
+                lock (_logInfoLock)
+                {
+                    Doc.Save(File);
+                }
             }
         }
 

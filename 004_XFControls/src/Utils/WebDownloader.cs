@@ -232,8 +232,8 @@ namespace XFControls.Utils
 
 		/// <summary>
 		/// Builds a multipart/form-data body in memory: the text fields, one file part named
-		/// "source", then the closing boundary. It returns the response body, or the error body
-		/// when the server answers with an error status.
+		/// "source", then the closing boundary. It returns the response body, the error body
+		/// when the server answers with an error status, or an empty string when no answer comes.
 		/// </summary>
 		public static string GetFileQueryResponse(IEnumerable<KeyValuePair<string, string>> parameterDictionary, FileSystemInfo uploadFile, string contentType, string url,
 				Delegate callBack)
@@ -300,37 +300,40 @@ namespace XFControls.Utils
 			hwRequest.Timeout = LoginTimeOut;
 			hwRequest.AllowWriteStreamBuffering = true;
 
-			using (Stream requestStream = hwRequest.GetRequestStream())
-			{
-				requestStream.Write(sbytes, 0, sbytes.Length);
-				int x = 0;
-				int len = binaryDataBuffer.Length;
-				while (len > 0)
-				{
-					// Writes in 4096-byte chunks; the last chunk is whatever remains. For example,
-					// 10000 bytes go as 4096, 4096 and 1808.
-					if (len - 4096 > 0)
-						requestStream.Write(binaryDataBuffer, (x++) * (4096), 4096);
-					else
-						requestStream.Write(binaryDataBuffer, (x++) * (4096), len);
-					len -= 4096;
-					if (callBack != null && callBack is EventHandler<PercentCompleteArgs>)
-					{
-						// After the last chunk len is zero or negative, which counts as all sent;
-						// 10000 bytes report 40, 81 and then 100. An empty file never enters the
-						// loop and reports nothing.
-						double percentFinished = ((double)(binaryDataBuffer.Length - Math.Max(len, 0)) / (double)binaryDataBuffer.Length);
-						percentFinished *= 100;
-						((EventHandler<PercentCompleteArgs>)callBack)(null,
-								new PercentCompleteArgs((int)percentFinished));
-					}
-				}
-
-				requestStream.Write(ebytes, 0, ebytes.Length);
-			}
-
+			// A request that gets no answer at all, such as a refused connection or a timeout,
+			// returns an empty result.
+			retval = "";
 			try
 			{
+				using (Stream requestStream = hwRequest.GetRequestStream())
+				{
+					requestStream.Write(sbytes, 0, sbytes.Length);
+					int x = 0;
+					int len = binaryDataBuffer.Length;
+					while (len > 0)
+					{
+						// Writes in 4096-byte chunks; the last chunk is whatever remains. For example,
+						// 10000 bytes go as 4096, 4096 and 1808.
+						if (len - 4096 > 0)
+							requestStream.Write(binaryDataBuffer, (x++) * (4096), 4096);
+						else
+							requestStream.Write(binaryDataBuffer, (x++) * (4096), len);
+						len -= 4096;
+						if (callBack != null && callBack is EventHandler<PercentCompleteArgs>)
+						{
+							// After the last chunk len is zero or negative, which counts as all sent;
+							// 10000 bytes report 40, 81 and then 100. An empty file never enters the
+							// loop and reports nothing.
+							double percentFinished = ((double)(binaryDataBuffer.Length - Math.Max(len, 0)) / (double)binaryDataBuffer.Length);
+							percentFinished *= 100;
+							((EventHandler<PercentCompleteArgs>)callBack)(null,
+									new PercentCompleteArgs((int)percentFinished));
+						}
+					}
+
+					requestStream.Write(ebytes, 0, ebytes.Length);
+				}
+
 				using (HttpWebResponse hwResponse = (HttpWebResponse)hwRequest.GetResponse())
 				using (Stream responseStream = hwResponse.GetResponseStream())
 				using (StreamReader responseReader = new StreamReader(responseStream))
@@ -340,6 +343,7 @@ namespace XFControls.Utils
 			}
 			catch (WebException ex)
 			{
+				if (ex.Response != null)
 				using (WebResponse wr = ex.Response)
 				using (Stream responseStream = wr.GetResponseStream())
 				using (StreamReader responseReader = new StreamReader(responseStream))

@@ -181,14 +181,16 @@ namespace XFControls.Utils
         private void Callback(object text, SuccessEventArgs args)
         {
             _error = !args.Success;
+            // Disposing the timer after success stops any retry; it goes before IsDownloading is
+            // cleared, so no tick starts the request again.
+            if (args.Success)
+                _redoTimer.Dispose();
             // This is cleared before the success check so that the retry timer sees failures.
             IsDownloading = false;
 
             if (!args.Success) return;
 
             Thread.CurrentThread.Priority = ThreadPriority.Lowest;
-            // Disposing the timer after success stops any retry.
-            _redoTimer.Dispose();
 
             if (GetResults != null)
                 GetResults(this, new TextEventArgs(text.ToString()));
@@ -197,12 +199,13 @@ namespace XFControls.Utils
         private void CallbackFile(object mem, SuccessEventArgs args)
         {
             _error = !args.Success;
+            if (args.Success)
+                _redoTimer.Dispose();
             IsDownloading = false;
 
             if (!args.Success) return;
 
             Thread.CurrentThread.Priority = ThreadPriority.Lowest;
-            _redoTimer.Dispose();
             // Every image callback gets the same MemoryStream, and all of them run before
             // DownloadFileComplete.
             for (var i = 0; i < GetImageCallbacks.Count; i++ )

@@ -49,11 +49,11 @@ namespace XFControls.Utils
 			return GetBitmap(stream, false);
 		}
 		/// <summary>
-		/// The retry reads the same stream again without rewinding it, so the stream's position
-		/// after the failed attempt matters.
+		/// The retry reads the same stream again from where the first attempt started.
 		/// </summary>
 		public static Bitmap GetBitmap(Stream stream, bool ex)
 		{
+			long start = stream.CanSeek ? stream.Position : 0;
 			try
 			{
 				return new Bitmap(stream);
@@ -65,6 +65,8 @@ namespace XFControls.Utils
 				XFControlUtils.LogInfo(XFControlUtils.GetMemoryStatus(), "OOME");
 				GC.Collect();
 				GC.WaitForPendingFinalizers();
+				if (stream.CanSeek)
+					stream.Position = start;
 				return GetBitmap(stream, true);
 			}
 		}

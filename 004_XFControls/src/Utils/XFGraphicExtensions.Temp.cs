@@ -105,8 +105,8 @@ namespace XFControls.Utils
     public static void DrawRoundedRectangleBorder(this Graphics g, Color color, Color bColor, Rectangle rec, int radius, int borderWidth, RoundedCorners corners)
     {
       g.DrawRoundedRectangle(bColor, rec, radius, corners);
-      // With a zero border, the shape is drawn in the border color only.
-      if (borderWidth == 0) return;
+      // With a zero border, the fill color covers the whole shape.
+      if (borderWidth == 0) { g.DrawRoundedRectangle(color, rec, radius, corners); return; }
       rec.Height -= borderWidth * 2;
       rec.Width -= borderWidth * 2;
       rec.X += borderWidth;
@@ -122,7 +122,7 @@ namespace XFControls.Utils
     }
 
     /// <summary>
-    /// Uses a zero border, so the white border color is never drawn.
+    /// Uses a zero border, so the white border color is covered by the gradient's shape.
     /// </summary>
     public static void DrawRoundedRectangleGradiantFill(this Graphics g, Color start, Color end, Rectangle rec, int radius, RoundedCorners corners)
     {

@@ -29,6 +29,12 @@ namespace XFControls.Utils
     public static extern bool DeleteDC(IntPtr hdc);
 
     [DllImport("coredll.dll")]
+    public static extern int ReleaseDC(IntPtr hWnd, IntPtr hdc);
+
+    [DllImport("coredll.dll")]
+    public static extern bool DestroyIcon(IntPtr hIcon);
+
+    [DllImport("coredll.dll")]
     private static extern int DrawText(IntPtr hdc, string lpStr, int nCount, ref Rect lpRect, int wFormat);
 
     public struct Rect
@@ -68,7 +74,8 @@ namespace XFControls.Utils
         // still-selected object is never deleted.
         SelectObject(hdc, oldfont);
       }
-      DeleteDC(hdc);
+      // A DC from GetDC goes back through ReleaseDC.
+      ReleaseDC(IntPtr.Zero, hdc);
       DeleteObject(hFont);
       return rtn;
     }
@@ -117,10 +124,14 @@ namespace XFControls.Utils
           (uint)Marshal.SizeOf(fileinfo),
           flags);
 
+      // A path whose icon cannot be looked up draws nothing.
+      if (fileinfo.hIcon == IntPtr.Zero)
+        return;
       // Icon.FromHandle takes the returned hIcon; the draw is at the rectangle's corner, at the
-      // icon's own size.
-      Icon icon = Icon.FromHandle(fileinfo.hIcon);
-      g.DrawIcon(icon, rectangle.X, rectangle.Y);
+      // icon's own size. The caller owns the handle and destroys it after the draw.
+      using (Icon icon = Icon.FromHandle(fileinfo.hIcon))
+        g.DrawIcon(icon, rectangle.X, rectangle.Y);
+      DestroyIcon(fileinfo.hIcon);
     }
 
     /// <summary>

@@ -26,6 +26,7 @@ namespace XFControls.Utils
         private static Dictionary<string, string> _imageCache;
 
         private static ScreenResolution _res = ScreenResolution.Unknown;
+        private static Rectangle _resBounds;
         private static string localPath, xmlPath;
 
         public static Dictionary<string, string> ImageCache
@@ -68,9 +69,11 @@ namespace XFControls.Utils
 
         public static ScreenResolution GetScreenResolution()
         {
-            if (_res != ScreenResolution.Unknown)
-                return _res;
             Rectangle rec = Screen.PrimaryScreen.Bounds;
+            // The cached answer holds until the screen is rotated or resized.
+            if (_res != ScreenResolution.Unknown && rec == _resBounds)
+                return _res;
+            _resBounds = rec;
             if (rec.Height == 800 && rec.Width == 480)
                 return (ScreenResolution)(_res = ScreenResolution.WVGA);
             if (rec.Height == 480 && rec.Width == 800)
@@ -180,18 +183,24 @@ namespace XFControls.Utils
                 }
             }
             MemoryStream memoryStream = GetMemoryAssembly(item, Uri);
-            img = XFBitmapFactory.GetBitmap(memoryStream);
-            if (res != ScreenResolution.VGA && res != ScreenResolution.WVGA)
+            // An image that no resource holds has an empty rectangle.
+            if (memoryStream == null)
+                return new Rectangle();
+            using (memoryStream)
             {
-                Bitmap tempBmp = Scale((Bitmap)img, .5);
-                img.Dispose();
-                img = tempBmp;
-            }
-            if (img != null)
-            {
-                using (img)
+                img = XFBitmapFactory.GetBitmap(memoryStream);
+                if (res != ScreenResolution.VGA && res != ScreenResolution.WVGA)
                 {
-                    return new Rectangle(0,0,img.Width,img.Height);
+                    Bitmap tempBmp = Scale((Bitmap)img, .5);
+                    img.Dispose();
+                    img = tempBmp;
+                }
+                if (img != null)
+                {
+                    using (img)
+                    {
+                        return new Rectangle(0,0,img.Width,img.Height);
+                    }
                 }
             }
             return new Rectangle();
@@ -265,9 +274,16 @@ namespace XFControls.Utils
             factory.CreateImageFromFile(file, out image);                     
             IntPtr hdc = g.GetHdc();
             Rectangle recB = new Rectangle(recDest.X, recDest.Y, recDest.X + recDest.Width, recDest.Y + recDest.Height);
-            image.Draw(hdc, ref recB, IntPtr.Zero);
-            g.ReleaseHdc(hdc);
-            Marshal.ReleaseComObject(image);
+            // The HDC and the image are released even when Draw fails.
+            try
+            {
+                image.Draw(hdc, ref recB, IntPtr.Zero);
+            }
+            finally
+            {
+                g.ReleaseHdc(hdc);
+                Marshal.ReleaseComObject(image);
+            }
         }
         public static Bitmap GetBitmap(string file, Rectangle recReturn)
         {
@@ -304,7 +320,8 @@ namespace XFControls.Utils
                         if (hdc != IntPtr.Zero)
                             g.ReleaseHdc(hdc);
                         hdc = IntPtr.Zero;
-                        g.DrawImage(new Bitmap(file), recReturn, srcR, GraphicsUnit.Pixel);
+                        using (Bitmap fallback = new Bitmap(file))
+                            g.DrawImage(fallback, recReturn, srcR, GraphicsUnit.Pixel);
                         break;                        
                     }
                     finally
@@ -474,7 +491,8 @@ namespace XFControls.Utils
                 }
                 catch (FileNotFoundException)
                 {
-                    ImageCache.Remove(Uri);
+                    // The entry that was tried, which may be longer than Uri, is dropped.
+                    ImageCache.Remove(ImageCache.Keys.First(k => k.StartsWith(Uri)));
                 }
                 catch (COMException)
                 {
@@ -673,25 +691,27 @@ namespace XFControls.Utils
                 
                 WebDownloaderWrapper wd = new WebDownloaderWrapper(Uri) { Tag = item };
                 wd.GetImageCallbacks.Add(callback);
+                // Attached before the start, so a download that finishes at once is not missed.
+                wd.DownloadFileComplete += DownloadFileComplete;
                 //if Greater than max, then it will get started later;
                 if (curImageDownloads <= maxConnections)
                 {
                     curImageDownloads++;
                     wd.BeginDownloadFile();
                 }
-                wd.DownloadFileComplete += DownloadFileComplete;
                 _list.Add(Uri, wd);      
             }
         }
 
         private static void DownloadFileComplete(object sender, EventArgs e)
         {
-            curImageDownloads--;
-            if (curImageDownloads < 0)
-                curImageDownloads = 0;
             WebDownloaderWrapper wd = (WebDownloaderWrapper) sender;         
             lock (_list)
             {
+                // The count changes under the same lock as in AddToList.
+                curImageDownloads--;
+                if (curImageDownloads < 0)
+                    curImageDownloads = 0;
                 _list.Remove(wd.Url);
                 foreach (WebDownloaderWrapper wdq in _list.Values)
                 {
@@ -770,11 +790,16 @@ namespace XFControls.Utils
             string preScreenu = ns + ".Resources." + uriScreen + "_";
             string pre = ns + ".Resources." + Uri + ".";
             string preD = ns + ".Resources." + Uri + "_";
+            // A variant for this screen's resolution wins over the plain image.
             foreach (string currentResource in resources)
             {
                 if (currentResource.StartsWith(preScreen) ||
-                    currentResource.StartsWith(preScreenu) ||
-                    currentResource.StartsWith(pre) ||
+                    currentResource.StartsWith(preScreenu))
+                    return currentResource;
+            }
+            foreach (string currentResource in resources)
+            {
+                if (currentResource.StartsWith(pre) ||
                     currentResource.StartsWith(preD))
                     return currentResource;
             }                      

@@ -116,7 +116,8 @@ namespace XFControls.XFPanels {
 				i++;
 			}
 
-			_selLetter = _letters[i];
+			// A touch below the last band is clamped to 'Z', as in PanelMouseMove.
+			_selLetter = i >= _letters.Length ? _letters.Last() : _letters[i];
 
 			// The popup is centered horizontally at y 200, with 15 px of padding on every side.
 			var xPos = Screen.PrimaryScreen.WorkingArea.Width >> 1;

@@ -326,6 +326,9 @@ namespace XFControls.XFPanels
         public virtual void ShowAlphaBar(bool show)
         {
             AlphaBarVisible = show;
+            // The bar shown before is taken off the panel and freed.
+            if (_alphabar != null)
+                _alphabar.Dispose();
             if (show)
             {
                 _alphabar = new XFPanelAlphabetBar
@@ -361,6 +364,8 @@ namespace XFControls.XFPanels
         {
             if (_modal != null)
                 _modal.Dispose();
+            // A type with no modal of its own leaves none, not the disposed one.
+            _modal = null;
 
             switch (type)
             {
@@ -735,9 +740,11 @@ namespace XFControls.XFPanels
             if (_modal.Buffer == null)
             {
                 _modal.Buffer = XFBitmapFactory.GetBitmap(Width, _modal.GetHeight());
-                Graphics gG = Graphics.FromImage(_modal.Buffer);
-                gG.Clear(BackColor);
-                _modal.ItemPaint(gG, 0, 0);
+                using (Graphics gG = Graphics.FromImage(_modal.Buffer))
+                {
+                    gG.Clear(BackColor);
+                    _modal.ItemPaint(gG, 0, 0);
+                }
             }
             // The modal is anchored at the bottom, so growing CurHeight slides it upward.
             g.DrawImage(_modal.Buffer, 0, visibleHeight - _modal.CurHeight);
@@ -884,11 +891,13 @@ namespace XFControls.XFPanels
                     {
                         _lastMove.Stop();
                         // This sample is the distance moved since the last sample divided by the
-                        // elapsed seconds. For example, 30 px in 0.02 s gives 1500 px/s.
-                        Point last = new Point((int) ((VirtualLocation.X - scrLast.X)/_lastMove.Elapsed.TotalSeconds),
+                        // elapsed seconds. For example, 30 px in 0.02 s gives 1500 px/s. Two moves
+                        // within the stopwatch's resolution count as a millisecond apart.
+                        double seconds = Math.Max(_lastMove.Elapsed.TotalSeconds, 0.001);
+                        Point last = new Point((int) ((VirtualLocation.X - scrLast.X)/seconds),
                                                (int)
                                                ((VirtualLocation.Y - scrLast.Y)/
-                                                _lastMove.Elapsed.TotalSeconds));
+                                                seconds));
                         _lastMove.Reset();
                         _lastMove.Start();
                         scrLast = VirtualLocation;
@@ -1106,9 +1115,10 @@ namespace XFControls.XFPanels
             int paneHeight = Parent != null ? Parent.Height : Screen.PrimaryScreen.WorkingArea.Height;
 
             // Nothing is recomputed when the scrollbar is already shown and still fits, or when it
-            // is neither active nor shown. Any other combination rebuilds or removes it.
+            // is neither active, shown nor left over from before. Any other combination rebuilds or
+            // removes it.
             if ((!_scrollbarActive || !ScrollbarVisible || Height <= paneHeight) &&
-                (_scrollbarActive || ScrollbarVisible))
+                (_scrollbarActive || ScrollbarVisible || _scrollbar != null))
             {
                 ScrollbarVisible = _scrollbarActive && Height > paneHeight;
 
@@ -1551,6 +1561,7 @@ namespace XFControls.XFPanels
 
         protected virtual void Dispose()
         {
+            _disposing = true;
             _invalidateTimer.Enabled = false;
             base.Dispose();
             ImageCache.Dispose();
@@ -1570,8 +1581,17 @@ namespace XFControls.XFPanels
             _invalidateTimer.Dispose();
         }
 
+        private bool _disposing;
+
         protected override void Dispose(bool disposing)
         {
+            // Disposed the standard way, by a parent form or container, the panel runs its own
+            // Dispose, which stops its timer, frees its buffers and comes back here.
+            if (disposing && !_disposing)
+            {
+                Dispose();
+                return;
+            }
             be = States.Destroy;
             if (disposing && (components != null))
             {

@@ -111,7 +111,10 @@ namespace XFControls.XFPanels{
 
       // The menu opens after a press-and-hold, so the icon under the pointer is selected again;
       // clear_Click depends on _selected being set.
-      m_context.Popup += (o, e) => selectIcon(Control.MousePosition.X, Control.MousePosition.Y);
+      m_context.Popup += (o, e) => {
+        Point p = PointToClient(Control.MousePosition);
+        selectIcon(p.X, p.Y);
+      };
     }
 
     private void clear_Click(object sender, EventArgs e) {
@@ -167,10 +170,10 @@ namespace XFControls.XFPanels{
         }
       }
       else if(mouseDown.X - mouseUp.X > Screen.PrimaryScreen.WorkingArea.Width / 3) {
-        if(_page < _totalPages)
+        if(_page < _totalPages - 1)
           _page++;
         // The album panel is brought in only when moving onto the last page.
-        if(_bottom.Album && _page == _totalPages) {
+        if(_bottom.Album && _page == _totalPages - 1) {
           be = States.SlideLeft;
           SetRightPanel(AlbumPanel());
         }

@@ -57,6 +57,7 @@ namespace XFControls.XFPanels
         private bool _zoomed;
         private bool _displayControls;
         private System.Drawing.Bitmap _buffer;
+        private bool _reload;
 
         #endregion
 
@@ -88,6 +89,8 @@ namespace XFControls.XFPanels
         public void SetImage(string file)
         {
             _file = file;
+            // The next paint decodes the new picture instead of reusing the old one.
+            _reload = true;
             Size img = ImageHeader.GetDimensions(_file);
             _recImg = new Rectangle(0, 0, img.Width, img.Height);
             Damage();
@@ -102,6 +105,7 @@ namespace XFControls.XFPanels
         public void SetImage(string file, byte[] array)
         {
             _file = file;
+            _reload = true;
             Size img = ImageHeader.GetDimensions(array);
 
             // A 0x0 result means the header could not be read, so the old rectangle is kept and no
@@ -193,8 +197,8 @@ namespace XFControls.XFPanels
         private bool DrawImageFile(Graphics g, Rectangle rec)
         {
             // The first successful draw is cached and reused, so the file is decoded only once
-            // until the buffer is cleared.
-            if (_buffer != null)
+            // until SetImage gives a picture or the last one could not be drawn.
+            if (_buffer != null && !_reload)
             {
                 g.DrawImage(_buffer, 0, 0);
                 return true;
@@ -228,6 +232,9 @@ namespace XFControls.XFPanels
                     temp = new Rectangle(temp.X, temp.Y, temp.Height, temp.Width);
             }
 
+            if (_buffer != null)
+                _buffer.Dispose();
+            _reload = false;
             _buffer = XFBitmapFactory.GetBitmap(rec.Width, rec.Height);
             try
             {
@@ -238,6 +245,8 @@ namespace XFControls.XFPanels
                         bGraphics.Clear(this.BackColor);
                         // When the bitmap cannot be loaded yet, a repaint is requested so it is
                         // tried again later.
+                        if (_img == null)
+                            _reload = true;
                         if (_img != null)
                         {
                             if (rot == false)
@@ -262,6 +271,8 @@ namespace XFControls.XFPanels
             }
             catch (OutOfMemoryException)
             {
+                // A half-drawn picture is not shown later either.
+                _reload = true;
                 return false;
             }
         }

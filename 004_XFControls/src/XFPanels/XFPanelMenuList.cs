@@ -587,6 +587,8 @@ namespace XFControls.XFPanels
         protected override void Dispose()
         {
             ClearItems();
+            if (_background != null) _background.Dispose();
+            if (_mask != null) _mask.Dispose();
             base.Dispose();
         }
     }

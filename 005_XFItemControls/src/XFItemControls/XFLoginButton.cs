@@ -73,6 +73,8 @@ namespace XFItemControls {
             Type type = this.GetType();
             Assembly assem = type.Assembly;
             Stream stream = assem.GetManifestResourceStream("XFItemControls.Resources.lb_normal.png");
+            // The image shown before is freed, so each press does not keep another bitmap.
+            if (picture.Image != null) picture.Image.Dispose();
             picture.Image = new Bitmap(stream);
             this.Invalidate();
         }
@@ -81,6 +83,7 @@ namespace XFItemControls {
             Type type = this.GetType();
             Assembly assem = type.Assembly;
             Stream stream = assem.GetManifestResourceStream("XFItemControls.Resources.lb_logging.png");
+            if (picture.Image != null) picture.Image.Dispose();
             picture.Image = new Bitmap(stream);
             picture.Invalidate();
             Clicked = true;
@@ -91,6 +94,7 @@ namespace XFItemControls {
             Type type = this.GetType();
             Assembly assem = type.Assembly;
             Stream stream = assem.GetManifestResourceStream("XFItemControls.Resources.lb_pressed.png");
+            if (picture.Image != null) picture.Image.Dispose();
             picture.Image = new Bitmap(stream);
             this.Invalidate();
         }
@@ -105,6 +109,7 @@ namespace XFItemControls {
                 Type type = this.GetType();
                 Assembly assem = type.Assembly;
                 Stream stream = assem.GetManifestResourceStream("XFItemControls.Resources.lb_normal.png");
+                if (picture.Image != null) picture.Image.Dispose();
                 picture.Image = new Bitmap(stream);
                 this.Invalidate();
             }

@@ -42,6 +42,8 @@ namespace XFControls.XFPanels.XFPanelItems
         public override void OnAdd()
         {
             base.OnAdd();
+            // Added again, the item keeps one handler.
+            ((Control)Parent).MouseUp -= new MouseEventHandler(Parent_MouseUp);
             ((Control)Parent).MouseUp += new MouseEventHandler(Parent_MouseUp);
         }
 
@@ -51,6 +53,10 @@ namespace XFControls.XFPanels.XFPanelItems
             //Event
             if (_metThreshold && ReleasePostThreshold != null)
                 ReleasePostThreshold(this, new EventArgs());
+            // The release ends the stretch: the next one has to cross the threshold again, and the
+            // pre-threshold text is measured again at the next paint.
+            _metThreshold = false;
+            _textHeight = 0;
 
             // Each pass removes half the height above _min, rounded down. From 130 with _min 30 it
             // goes 80, 55, 43, 37, 34, 32, then the loop stops and the height snaps to _min.
@@ -177,6 +183,8 @@ namespace XFControls.XFPanels.XFPanelItems
         {
             // Drops subscribers so the item no longer holds references to them.
             ReleasePostThreshold = null;
+            if (Parent != null)
+                ((Control)Parent).MouseUp -= new MouseEventHandler(Parent_MouseUp);
             base.Dispose();
         }
         #endregion

@@ -118,7 +118,8 @@ namespace XFControls.XFPanels.XFPanelModals
         {
             Int32 width = Screen.PrimaryScreen.WorkingArea.Width;
             XFControlUtils.DrawBorders(this.Style, g, x, y, width, this._height);
-            XFGraphicExtensions.DrawString(g, Text, new Rectangle(x + this.Style.PaddingLeft, y + this.Style.PaddingTop, width, 0), this.Style);
+            // The text wraps at the width GetHeight measured it with.
+            XFGraphicExtensions.DrawString(g, Text, new Rectangle(x + this.Style.PaddingLeft, y + this.Style.PaddingTop, width - this.Style.PaddingLeft - this.Style.PaddingRight, 0), this.Style);
 
             // This makes three equal gaps: left of, between and right of the buttons. E.g. width
             // 240 with two 60-pixel buttons gives 40, so Yes spans 40-100 and No spans 140-200.
@@ -187,6 +188,9 @@ namespace XFControls.XFPanels.XFPanelModals
                 if (this.Buffer != null)
                     this.Buffer.Dispose();
             }
+            this.yesButton.Dispose();
+            this.noButton.Dispose();
+            this.Style.Dispose();
         }
     }
 }

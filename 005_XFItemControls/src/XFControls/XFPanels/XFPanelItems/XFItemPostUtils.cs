@@ -44,7 +44,8 @@ namespace XFControls.XFPanels.XFPanelItems {
             writeFromTo(Post, Style, currX, ref currY, width, g);
             writeName(Post, Style, currX, ref currY, width, g);
             writeMessage(Post, Style, currX, ref currY, width, g);
-            getPictureHeight(ref currY, item);
+            // As in drawPictures, only a post with a link has a picture.
+            if (!string.IsNullOrEmpty(Post.link)) getPictureHeight(ref currY, item);
             writePostTime(Post, Style, currX, ref currY, g);
             drawActions(Post, Style, currX, ref currY, g, ref commentsRec, ref likesRec);
             return currY;
@@ -94,6 +95,8 @@ namespace XFControls.XFPanels.XFPanelItems {
         /// </summary>
         private static void writeFromTo(FBPost Post, XFItemStyle Style, int currX, ref int currY, int width, Graphics g) {
             int origY = currY;
+            // The line's right edge; currX moves along it.
+            int right = currX + width;
 
             using (var brush = new SolidBrush(Color.Navy))
             using (var Font = new Font(Style.TextFont.Name, Style.TextFont.Size + 1F, FontStyle.Bold)) {
@@ -125,12 +128,12 @@ namespace XFControls.XFPanels.XFPanelItems {
                             Font Font = new Font(Style.TextFont.Name, Style.TextFont.Size + 1F, FontStyle.Bold);
                             SizeF size = g.MeasureString(str, Font);
                             int newCurrX = (int)(currX + size.Width);
-                            // Once a name would pass width, it and every later name are dropped.
+                            // Once a name would pass the right edge, it and every later name are dropped.
                             // Only when no recipient has been written yet is that name drawn
                             // shortened with an ellipsis.
-                            if (newCurrX > width) {
-                                if (string.IsNullOrEmpty(SS) && currX < width)
-                                    g.DrawString(XFControlUtils.EllipsisWord(width - currX, str, Font), Font, brush, currX, currY);
+                            if (newCurrX > right) {
+                                if (string.IsNullOrEmpty(SS) && currX < right)
+                                    g.DrawString(XFControlUtils.EllipsisWord(right - currX, str, Font), Font, brush, currX, currY);
                                 Font.Dispose();
                                 break;
                             }
@@ -178,7 +181,7 @@ namespace XFControls.XFPanels.XFPanelItems {
         }
 
         /// <summary>
-        /// Always reserves 45 * 2 + 5 = 95 pixels, whether or not the post has a link.
+        /// Reserves 45 * 2 + 5 = 95 pixels, the advance of drawPictures.
         /// </summary>
         private static void getPictureHeight(ref int currY, XFItemPost item) {
             currY = currY + (_pictureWidth * 2) + _lineSpace;
