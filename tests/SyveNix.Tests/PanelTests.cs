@@ -167,10 +167,13 @@ namespace SyveNix.Tests
         [Fact]
         public void BottomModalWrapsItsTextInsideItsPadding()
         {
-            var modal = new XFControls.XFPanels.XFPanelModals.XFModalBottom { Text = string.Join(" ", Enumerable.Repeat("words", 60)) };
             int width = Screen.PrimaryScreen.WorkingArea.Width;
-            using (var target = new Bitmap(width, modal.GetHeight()))
+            using (var form = new ListForm())
+            using (var target = new Bitmap(width, 400))
             {
+                // Made and then set, as a screen shows it.
+                var modal = (XFControls.XFPanels.XFPanelModals.XFModalBottom)form.List.ShowModal(XFModal.Bottom, string.Join(" ", Enumerable.Repeat("words", 60)));
+                form.List.ShowModal(modal);
                 using (Graphics g = Graphics.FromImage(target))
                 {
                     g.Clear(Color.White);

@@ -386,7 +386,8 @@ namespace XFControls.XFPanels
         /// <param name="modal">Modal to set</param>
         public void ShowModal(IXFModal modal)
         {
-            if (_modal != null)
+            // The modal that ShowModal(type, text) just made is set again, not disposed.
+            if (_modal != null && _modal != modal)
                 _modal.Dispose();
             _modal = modal;
             modal.Parent = this;
