@@ -305,9 +305,10 @@ namespace XFSenseUI.XFItems
             var cancelMenu = new System.Windows.Forms.MenuItem() { Text = "Cancel" };
             cancelMenu.Click += (o, e) =>
             {
-                // Cancel puts back the text saved at focus before blurring, so the restored text
-                // is written to the control.
-                Text = _oldText;
+                // Cancel puts back the text saved at focus before blurring, in the TextBox too, so
+                // the next focus does not show the cancelled edit; its TextChanged writes the
+                // restored text to the control.
+                TextBox.Text = _oldText;
                 // Replace context menu with old items
                 list.OnBlur();
             };

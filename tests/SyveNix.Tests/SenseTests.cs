@@ -92,6 +92,22 @@ namespace SyveNix.Tests
         }
 
         [Fact]
+        public void TextBoxCancelPutsBackTheTextBeforeTheEdit()
+        {
+            using (var form = new ListForm(new SenseListPanel()))
+            {
+                var box = new SenseItemTextBox { Description = "Name" };
+                box.TextBox.Text = "kept";
+                form.List.Add(box);
+                Tap(form, box, 50, box.GetHeight() - 20);
+                box.TextBox.Text = "typed";
+                form.Menu.MenuItems.Cast<System.Windows.Forms.MenuItem>().Single(m => m.Text == "Cancel").PerformClick();
+                Assert.Equal("kept", box.Text);
+                Assert.Equal("kept", box.TextBox.Text);
+            }
+        }
+
+        [Fact]
         public void TextBoxMasksAPasswordAndTheMenuPaintsItsListWhereItIsDrawn()
         {
             Func<string, byte[]> masked = text =>
