@@ -29,10 +29,7 @@ namespace XFControls.Utils
                 {
                     try
                     {
-                        lock (_logInfoLock)
-                        {
-                            Doc = XDocument.Load(File);
-                        }
+                        Doc = XDocument.Load(File);
                     }
                     catch (XmlException)
                     {
@@ -60,10 +57,7 @@ namespace XFControls.Utils
                     new XAttribute("date", DateTime.Now.ToString()),
                     message)
                 );
-                lock (_logInfoLock)
-                {
-                    Doc.Save(File);
-                }
+                Doc.Save(File);
             }
         }
 

@@ -483,16 +483,16 @@ namespace XFControls.Utils
         {
             if (ImageCache.Keys.Any(k => k.StartsWith(Uri)))
             {
+                string key = ImageCache.Keys.First(k => k.StartsWith(Uri));
                 try
                 {
-                    string key = ImageCache.Keys.First(k => k.StartsWith(Uri));
                     DrawUIFileAlphaChannel(g, ImageCache[key], recDest);
                     return;
                 }
                 catch (FileNotFoundException)
                 {
                     // The entry that was tried, which may be longer than Uri, is dropped.
-                    ImageCache.Remove(ImageCache.Keys.First(k => k.StartsWith(Uri)));
+                    ImageCache.Remove(key);
                 }
                 catch (COMException)
                 {

@@ -245,8 +245,6 @@ namespace XFControls.XFPanels
                         bGraphics.Clear(this.BackColor);
                         // When the bitmap cannot be loaded yet, a repaint is requested so it is
                         // tried again later.
-                        if (_img == null)
-                            _reload = true;
                         if (_img != null)
                         {
                             if (rot == false)
@@ -262,7 +260,11 @@ namespace XFControls.XFPanels
                                 }
                             }
                         }
-                        else Damage();
+                        else
+                        {
+                            _reload = true;
+                            Damage();
+                        }
                     }
                 }
 
