@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the Facebook chat (XMPP) server, for the chat library in 001_FacebookXmpp.
+"""Stand-in for the Facebook chat (XMPP) server, for the chat library in FacebookXmpp.
 
 Plain TCP on 127.0.0.1, optional STARTTLS (--tls CERT KEY). It speaks the part of XMPP the
 library uses: stream and features in two stages, the X-FACEBOOK-PLATFORM challenge with a

@@ -331,9 +331,9 @@ namespace FacebookXmpp
             _output.Write(output, 0, output.Length);
         }
 
-        internal int Read(byte[] _buffer, int _bufferStartIndex, int p)
+        internal int Read(byte[] buffer, int offset, int count)
         {
-            return _input.Read(_buffer, _bufferStartIndex, p);
+            return _input.Read(buffer, offset, count);
         }
     }
 }

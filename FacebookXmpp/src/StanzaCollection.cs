@@ -68,7 +68,7 @@ namespace FacebookXmpp
         internal Expectation HighestExpectation()
         {
             // Calls .Max on a field. Will never be less than Expectation.None
-            return (Expectation)_handlers.Max(kvp => (int)kvp.Value.ResponseExpectation);
+            return _handlers.Max(kvp => kvp.Value.ResponseExpectation);
         }
 
         internal void Add(Stanza stanza)

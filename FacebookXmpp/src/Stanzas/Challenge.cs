@@ -86,28 +86,24 @@ namespace FacebookXmpp.Stanzas
 
         private string CreateXFacebookPlatformResponse(VersionMethodNonce values, Dashboard dashboard)
         {
-            string method = values.Method;
-            string nonce = values.Nonce;
-
             // call_id is whole seconds since the Unix epoch in UTC, e.g. 1970-01-01 00:01:40 gives
             // 100.
             TimeSpan unixTimestamp = (DateTime.UtcNow - new DateTime(1970, 1, 1));
             long timestamp = (long)unixTimestamp.TotalSeconds;
 
-            return ("method=" + method +
+            return ("method=" + values.Method +
                        "&api_key=" + dashboard.FbAppKey +
                        "&access_token="+ dashboard.FbAccessToken +
                        "&call_id=" + timestamp +
                        "&v=" + values.Version + 
-                       "&nonce=" + nonce
+                       "&nonce=" + values.Nonce
                        );
         }
 
         private string DecodeFrom64(string encodedData)
         {
             byte[] encodedDataAsBytes = Convert.FromBase64String(encodedData);
-            string returnValue = System.Text.Encoding.UTF8.GetString(encodedDataAsBytes, 0, encodedDataAsBytes.Length);
-            return returnValue;
+            return Encoding.UTF8.GetString(encodedDataAsBytes, 0, encodedDataAsBytes.Length);
         }
     }
 }

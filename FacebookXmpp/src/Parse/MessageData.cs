@@ -111,7 +111,7 @@ namespace FacebookXmpp.Parse
             }
             else if(Value.GetType() == typeof(String))
             {
-                val = "\"" + (string)Value + "\"";
+                val = "\"" + Value + "\"";
             }
             else if(Value.GetType() == typeof(MessageData))
             {
