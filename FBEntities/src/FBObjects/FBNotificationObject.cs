@@ -49,24 +49,17 @@ namespace FBEntities.FBObjects {
             if (shares["unread"] != null) this.UnreadShares = (int)shares["unread"];
             if (shares["most_recent"] != null) this.MostRecentShareId = (long)shares["most_recent"];
 
-            long id;
             // doing a hard update on the request
             foreach (var v in friend_requests) {
-                id = (long)v;
-
-                this.FriendRequests.Add(id);
+                this.FriendRequests.Add((long)v);
             }
 
             foreach (var v in group_invites) {
-                id = (long)v;
-
-                this.GroupRequests.Add(id);
+                this.GroupRequests.Add((long)v);
             }
 
             foreach (var v in event_invites) {
-                id = (long)v;
-
-                this.EventRequests.Add(id);
+                this.EventRequests.Add((long)v);
             }
         }
 

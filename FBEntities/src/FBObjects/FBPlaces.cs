@@ -33,7 +33,6 @@ namespace FBEntities.FBObjects {
 
         public WebDownloaderWrapper GetDownloadWrapper() {
             var url = "https://graph." + SyveNix.Settings.Domain + ".com/search";
-            var key = FBParseUtilities.authKeySplit;
             var post = new Dictionary<string, string>();
             post.Add( "type", "place" );
             // Without search text the request filters only by center and distance.
@@ -44,9 +43,8 @@ namespace FBEntities.FBObjects {
             var lon = _lon.Replace( ',', '.' );
             post.Add( "center", lat + "," + lon );
             post.Add( "distance", Distance.ToString() );
-            post.Add( "access_token", key );
-            var d = new WebDownloaderWrapper( url ) { PostData = post };
-            return d;
+            post.Add( "access_token", FBParseUtilities.authKeySplit );
+            return new WebDownloaderWrapper( url ) { PostData = post };
         }
     }
 }

@@ -56,17 +56,15 @@ namespace FBEntities.FBObjects {
         /// description is sent only when set.
         /// </summary>
         public WebDownloaderWrapper Create() {
-            string auth = FBParseUtilities.authKeySplit;
             var postData = new Dictionary<string, string>();
             // Uses authKeySplit rather than authKey, since here the token goes in as a form field
             // and not in the query string.
-            postData.Add("access_token", auth);
+            postData.Add("access_token", FBParseUtilities.authKeySplit);
             postData.Add("name", this.name);
 
             if (!string.IsNullOrEmpty(this.description)) postData.Add("description", this.description);
 
-            var wdw = new WebDownloaderWrapper("https://graph." + SyveNix.Settings.Domain + ".com/me/albums") { PostData = postData };
-            return wdw;
+            return new WebDownloaderWrapper("https://graph." + SyveNix.Settings.Domain + ".com/me/albums") { PostData = postData };
         }
     }
 }

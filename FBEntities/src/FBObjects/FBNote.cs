@@ -40,7 +40,7 @@ namespace FBEntities.FBObjects
         /// </summary>
         public FBPost ToPost()
         {
-            var p = new FBPost
+            return new FBPost
             {
                 id = id,
                 from = from,
@@ -52,7 +52,6 @@ namespace FBEntities.FBObjects
                 comments = comments,
 				type = "inbox"
             };
-            return p;
         }
 
         /// <summary>
@@ -62,16 +61,14 @@ namespace FBEntities.FBObjects
         public WebDownloaderWrapper Create()
         {
             // The token goes in the form body, so the URL has no query string.
-            string access_token = FBParseUtilities.authKeySplit;
             var data = new Dictionary<string, string>();
-            data.Add("access_token", access_token);
+            data.Add("access_token", FBParseUtilities.authKeySplit);
             data.Add("subject", subject);
             data.Add("message", message);
-            var dl = new WebDownloaderWrapper("https://graph." + SyveNix.Settings.Domain + ".com/me/notes")
+            return new WebDownloaderWrapper("https://graph." + SyveNix.Settings.Domain + ".com/me/notes")
                     {
                         PostData = data
                     };
-            return dl;
         }
     }
 }

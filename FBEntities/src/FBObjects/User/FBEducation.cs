@@ -26,10 +26,10 @@ namespace FBEntities.FBObjects.User {
                 // Keys absent from the JSON leave the field at its current value.
                 if (o[field.Name] == null) continue;
 
-                var ret = field.FieldType.GetInterfaces();
+                var interfaces = field.FieldType.GetInterfaces();
                 // Fields whose type implements IFBObject get a fresh instance parsed from the
                 // nested JSON object.
-                if (ret.Count(i => i.Equals(typeof(IFBObject))) > 0) {
+                if (interfaces.Count(i => i.Equals(typeof(IFBObject))) > 0) {
                     var obj = (IFBObject)Activator.CreateInstance(field.FieldType);
                     var val = o[field.Name] as JObject;
 

@@ -110,13 +110,12 @@ namespace FBEntities.FBObjects
         /// </summary>
         public static FBPost PostOnWall(FBPost post)
         {
-            var access_token = FBParseUtilities.authKeySplit;
             var data = new Dictionary<string, string>();
-            data.Add("access_token", access_token);
+            data.Add("access_token", FBParseUtilities.authKeySplit);
             data.Add("message", post.message);
             // Throws if to is null or has no entries; only the first recipient is used.
             var userId = post.to.data[0].id;
-            var str = WebDownloader.MakeRequest(new Uri(String.Format("https://graph." + SyveNix.Settings.Domain + ".com/{0}/feed", userId)), XFControls.Utils.HttpVerb.POST, data);
+            var str = WebDownloader.MakeRequest(new Uri(String.Format("https://graph.{0}.com/{1}/feed", SyveNix.Settings.Domain, userId)), XFControls.Utils.HttpVerb.POST, data);
             var p = new FBPost();
             var o = JObject.Parse(str);
             // Quotes are trimmed because the token's string form keeps them.
@@ -172,8 +171,7 @@ namespace FBEntities.FBObjects
         /// </summary>
         public WebDownloaderWrapper Like()
         {
-            var res = FBParseUtilities.Like(id);
-            return res;
+            return FBParseUtilities.Like(id);
         }
 
         public WebDownloaderWrapper AddComment(string comment)
@@ -187,15 +185,13 @@ namespace FBEntities.FBObjects
         /// </summary>
         public WebDownloaderWrapper Delete()
         {
-            string access_token = FBParseUtilities.authKeySplit;
             var data = new Dictionary<string, string>();
-            data.Add("access_token", access_token);
+            data.Add("access_token", FBParseUtilities.authKeySplit);
             data.Add("method", "delete");
-            var dl = new WebDownloaderWrapper(String.Format("https://graph." + SyveNix.Settings.Domain + ".com/{0}", id))
+            return new WebDownloaderWrapper(String.Format("https://graph.{0}.com/{1}", SyveNix.Settings.Domain, id))
                     {
                         PostData = data
                     };
-            return dl;
         }
     }
 }

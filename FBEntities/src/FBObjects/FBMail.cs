@@ -23,7 +23,7 @@ namespace FBEntities.FBObjects {
         /// mail has no separate creation time here.
         /// </summary>
         public FBPost ToPost() {
-            var post = new FBPost() {
+            return new FBPost() {
                 id = this.id,
                 from = this.from,
                 to = this.to,
@@ -34,8 +34,6 @@ namespace FBEntities.FBObjects {
                 updated_time = this.updated_time,
                 type = "inbox"
             };
-
-            return post;
         }
     }
 }

@@ -29,8 +29,7 @@ namespace FBEntities.FBObjects {
         /// The request is only sent when Post runs here; nothing in this object changes.
         /// </summary>
         public void MarkAsRead() {
-            var wdw = FBParseUtilities.MarkAsRead(this.id);
-            wdw.Post();
+            FBParseUtilities.MarkAsRead(this.id).Post();
         }
     }
 }
