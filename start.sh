@@ -8,7 +8,7 @@
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 work=$(mktemp -d)
-dotnet build "$root/003_SyveNix/SyveNix.csproj" -nologo -v q
+dotnet build "$root/SyveNix/SyveNix.csproj" -nologo -v q
 bash "$root/stubs/certs.sh" "$work"
 
 port_of() {
@@ -28,7 +28,7 @@ export HOME=$work/home
 export SYVENIX_DOMAIN=stub@localhost:$(port_of "$work/facebook.log")/fb
 export SYVENIX_CHAT_HOST=127.0.0.1 SYVENIX_CHAT_PORT=$(port_of "$work/chat.log")
 export LD_LIBRARY_PATH=$root/stubs/bin MONO_IOMAP=all
-cd "$root/003_SyveNix/bin/Debug/net48"
+cd "$root/SyveNix/bin/Debug/net48"
 if [ "${1:-}" = "--display" ]; then
   mono SyveNix.exe
 else

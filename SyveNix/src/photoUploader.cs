@@ -67,10 +67,10 @@ namespace SyveNix
                         Thread.CurrentThread.Priority = ThreadPriority.BelowNormal;
                         // The result flag is computed here, off the UI thread; only the message
                         // boxes and the preview reset are marshalled back with Invoke.
-                        bool ret = FBParseUtilities.HasError(FBParseUtilities.PostPictureGraph("me", image.SecondaryText, "", perc));
+                        bool failed = FBParseUtilities.HasError(FBParseUtilities.PostPictureGraph("me", image.SecondaryText, "", perc));
                         Invoke(new Action(delegate()
                             {
-                                if (ret)
+                                if (failed)
                                     MessageBox.Show(Settings.LocalizationStrings.photoUploadError);
                                 else
                                 {

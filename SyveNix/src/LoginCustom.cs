@@ -50,32 +50,30 @@ namespace SyveNix
             loginButton.Style.PaddingLeft = 45;
             loginButton.Style.PaddingRight = 45;
 
-            XFSenseUI.XFItems.SenseControls.SenseControlButton butt = loginButton;
-            butt.Clicked +=
+            loginButton.Clicked +=
                 new EventHandler(
                     delegate(object o, EventArgs e)
                     {
-                        LoginWeb us = new LoginWeb(Authentication.authURL, Authentication.authKeyURL, Authentication.successUrl);
-                        us.ShowDialog();
+                        LoginWeb loginWeb = new LoginWeb(Authentication.authURL, Authentication.authKeyURL, Authentication.successUrl);
+                        loginWeb.ShowDialog();
                         // Handles the web-login button: the token is used only when the dialog
                         // reports it was updated. Closing the dialog any other way leaves the
                         // current session unchanged.
-                        if (us.updated)
+                        if (loginWeb.updated)
                         {
-                            auth = new Authentication(us.token_text);
-                            FBDataSource source = new FBDataSource(auth.AuthKey);
-                            XFItemControlUtils.Me = source;
+                            auth = new Authentication(loginWeb.token_text);
+                            XFItemControlUtils.Me = new FBDataSource(auth.AuthKey);
                             // closeForm saves the settings and then opens Main modally, so this
                             // handler returns only after Main is closed.
                             pbMainBackground.Invoke(new EventHandler(closeForm));
                         }
-                        us.Dispose();
+                        loginWeb.Dispose();
                     });
 
             // XOR toggles the background-colour flag, so the panel goes from whatever state it had
             // to the opposite one.
             listPanel.Attributes ^= XFControls.XFPanels.PanelAttributes.BackgroundColor;
-            listPanel.Add(butt);
+            listPanel.Add(loginButton);
 
 			settingsFileName = GetCurrent_Directory() + settingsFileName;
             debugFileName = GetCurrent_Directory() + debugFileName;
@@ -177,8 +175,7 @@ namespace SyveNix
                     MessageBox.Show(Settings.LocalizationStrings.incorrectPassword);
                     break;
                 case AuthenticationReturn.Success:
-                    FBDataSource source = new FBDataSource(auth.AuthKey);
-                    XFItemControlUtils.Me = source;
+                    XFItemControlUtils.Me = new FBDataSource(auth.AuthKey);
                     pbMainBackground.Invoke(new EventHandler(closeForm));
                     // Returns so a successful login skips re-enabling the button below.
                     return;
@@ -289,16 +286,15 @@ namespace SyveNix
         private void btWebLogin_Click(object sender, EventArgs e)
         {
 
-            LoginWeb us = new LoginWeb(Authentication.authURL, Authentication.authKeyURL, Authentication.successUrl);
-            us.ShowDialog();
-            if (us.updated)
+            LoginWeb loginWeb = new LoginWeb(Authentication.authURL, Authentication.authKeyURL, Authentication.successUrl);
+            loginWeb.ShowDialog();
+            if (loginWeb.updated)
             {
-                auth = new Authentication(us.token_text);
-                FBDataSource source = new FBDataSource(auth.AuthKey);
-                XFItemControlUtils.Me = source;
+                auth = new Authentication(loginWeb.token_text);
+                XFItemControlUtils.Me = new FBDataSource(auth.AuthKey);
                 pbMainBackground.Invoke(new EventHandler(closeForm));
             }
-            us.Dispose();
+            loginWeb.Dispose();
         }
 		#endregion
 	}
