@@ -115,7 +115,7 @@ namespace XFSenseUI
 
             _curState = States.Active;
 
-            be = States.SlideRight;
+            _state = States.SlideRight;
             prepSlideRight();
         }
 
@@ -168,7 +168,7 @@ namespace XFSenseUI
                     }
 
                     _curState = States.Active;
-                    be = States.SlideRight;
+                    _state = States.SlideRight;
                 }
             }
             base.OnMouseUp(e);

@@ -394,7 +394,7 @@ namespace XFControls.XFPanels
             }
 
             base.OnMouseDown(e);
-            switch (bm)
+            switch (_state)
             {
                 case States.Click:
                     selectItem(e.X, e.Y);
@@ -407,13 +407,13 @@ namespace XFControls.XFPanels
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            switch (bm)
+            switch (_state)
             {
                 case States.Click:
                     IXFItem itm = getSelectedItem();
                     if (itm == null)
                     {
-                        bm = States.Idle;
+                        _state = States.Idle;
                         return;
                     }
 
@@ -424,19 +424,19 @@ namespace XFControls.XFPanels
                     switch (itm.GetClickResult())
                     {
                         case XFItemClickResult.Nothing:
-                            bm = States.Idle;
+                            _state = States.Idle;
                             break;
                         case XFItemClickResult.TextInput:
-                            bm = States.InsertText;
+                            _state = States.InsertText;
                             break;
                         case XFItemClickResult.SlideLeft:
-                            bm = States.SlideLeft;
+                            _state = States.SlideLeft;
                             break;
                         case XFItemClickResult.SlideRight:
-                            bm = States.SlideRight;
+                            _state = States.SlideRight;
                             break;
                         case XFItemClickResult.CustomModal:
-                            bm = States.Modal;
+                            _state = States.Modal;
                             break;
                     }
 
@@ -453,7 +453,7 @@ namespace XFControls.XFPanels
         {
             base.OnMouseMove(e);
 
-            switch (bm)
+            switch (_state)
             {
                 case States.Scroll:
                     deselectItem();

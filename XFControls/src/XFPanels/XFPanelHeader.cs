@@ -53,9 +53,9 @@ namespace XFControls.XFPanels
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            if (be == States.Click)
+            if (_state == States.Click)
             {
-                be = States.Idle;
+                _state = States.Idle;
                 if (_leftButton != null && e.X < _leftButton.Width + 2 * _padding)
                     _leftButton.Click();
                 else if (_rightButton != null && e.X > Width - _rightButton.Width - 2 * _padding)

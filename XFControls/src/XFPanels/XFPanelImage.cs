@@ -287,10 +287,10 @@ namespace XFControls.XFPanels
         {
             base.OnMouseDown(e);
 
-            if (be == States.Click)
+            if (_state == States.Click)
             {
             }
-            else if (be == States.Idle)
+            else if (_state == States.Idle)
             {
 
             }
@@ -301,7 +301,7 @@ namespace XFControls.XFPanels
 
             // Both a click and a short scroll count as a tap; a tap outside the visible controls
             // toggles them on or off.
-            if (be == States.Click || be == States.Scroll)
+            if (_state == States.Click || _state == States.Scroll)
             {
                 if (_displayControls && _recControls.Contains(e.X, e.Y))
                 {
@@ -363,11 +363,11 @@ namespace XFControls.XFPanels
         {
             base.OnMouseMove(e);
 
-            if (be == States.Scroll)
+            if (_state == States.Scroll)
             {
 
             }
-            else if (be == States.Swipe)
+            else if (_state == States.Swipe)
             {
 
             }

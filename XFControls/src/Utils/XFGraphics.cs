@@ -75,17 +75,17 @@ namespace XFControls.Utils
                 return _res;
             _resBounds = rec;
             if (rec.Height == 800 && rec.Width == 480)
-                return (ScreenResolution)(_res = ScreenResolution.WVGA);
+                return _res = ScreenResolution.WVGA;
             if (rec.Height == 480 && rec.Width == 800)
-                return (ScreenResolution)(_res = ScreenResolution.RotatedWVGA);
+                return _res = ScreenResolution.RotatedWVGA;
             if (rec.Height == 640 && rec.Width == 480)
-                return (ScreenResolution)(_res = ScreenResolution.VGA);
+                return _res = ScreenResolution.VGA;
             if (rec.Height == 480 && rec.Width == 640)
-                return (ScreenResolution)(_res = ScreenResolution.RotatedVGA);
+                return _res = ScreenResolution.RotatedVGA;
             if (rec.Height == 320 && rec.Width == 240)
-                return (ScreenResolution)(_res = ScreenResolution.QVGA);
+                return _res = ScreenResolution.QVGA;
             if (rec.Height == 240 && rec.Width == 320)
-                return (ScreenResolution)(_res = ScreenResolution.RotatedQVGA);
+                return _res = ScreenResolution.RotatedQVGA;
             return ScreenResolution.Unknown;   
             
         }

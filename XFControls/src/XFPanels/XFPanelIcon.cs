@@ -165,7 +165,7 @@ namespace XFControls.XFPanels{
         if(_page > 0)
           _page--;
         if( _bottom.MagnifyingGlass && _page == 0) {
-          be= States.SlideRight;
+          _state= States.SlideRight;
           SetLeftPanel(SearchPanel());
         }
       }
@@ -174,7 +174,7 @@ namespace XFControls.XFPanels{
           _page++;
         // The album panel is brought in only when moving onto the last page.
         if(_bottom.Album && _page == _totalPages - 1) {
-          be = States.SlideLeft;
+          _state = States.SlideLeft;
           SetRightPanel(AlbumPanel());
         }
       }
@@ -448,7 +448,7 @@ namespace XFControls.XFPanels{
         CurPanel.MouseDown(e);
         return;
       }
-      switch(be) {
+      switch(_state) {
         case States.Click:
           selectIcon(e.X, e.Y);
           break;
@@ -542,7 +542,7 @@ namespace XFControls.XFPanels{
         CurPanel.MouseUp(e);
         return;
       }
-      switch(be) {
+      switch(_state) {
         case States.Click:
           // A click fires the selected icon and then clears the selection.
           if(_selected!=null)
@@ -559,7 +559,7 @@ namespace XFControls.XFPanels{
         CurPanel.MouseMove(e);
         return;
       }
-      switch(be) {
+      switch(_state) {
         case States.Scroll:
           OnBlur();
           this.Invalidate();

@@ -168,8 +168,8 @@ namespace XFControls.XFPanels
             ClearEffects();
             IXFItem focused = _focused;
             _focused = null;
-            if (be == States.Selected)
-                be = States.Idle;
+            if (_state == States.Selected)
+                _state = States.Idle;
             if (focused != null)
                 focused.OnBlur();
             release();
@@ -272,7 +272,7 @@ namespace XFControls.XFPanels
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            if (be == States.Selected)
+            if (_state == States.Selected)
             {
                 // A press on the focused item goes to it; anywhere else ends the focus.
                 _focusPressed = itemAt(e.Y) == _focused;
@@ -286,7 +286,7 @@ namespace XFControls.XFPanels
             base.OnMouseDown(e);
             PanelReceiveSwipe = true;
             _pressResult = null;
-            if (be != States.Click)
+            if (_state != States.Click)
                 return;
 
             IXFItem item = itemAt(e.Y);
@@ -305,7 +305,7 @@ namespace XFControls.XFPanels
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            if (be == States.Selected)
+            if (_state == States.Selected)
             {
                 if (_focusPressed && _focused != null)
                     _focused.OnMouseMove(e.X, e.Y - clientTop(_focused));
@@ -322,7 +322,7 @@ namespace XFControls.XFPanels
             if (_selected == null || _curState != States.Dragging)
                 return;
             // A scroll, or a swipe the item cannot take, lets go of the item.
-            if (be == States.Click || be == States.Swipe && _selected is IXFItemSwipeable)
+            if (_state == States.Click || _state == States.Swipe && _selected is IXFItemSwipeable)
                 _selected.OnMouseMove(e.X, e.Y - clientTop(_selected));
             else
             {
@@ -333,7 +333,7 @@ namespace XFControls.XFPanels
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            if (be == States.Selected)
+            if (_state == States.Selected)
             {
                 if (_focusPressed && _focused != null)
                     _focused.OnMouseUp();
@@ -343,36 +343,36 @@ namespace XFControls.XFPanels
             }
 
             IXFItem item = _selected;
-            if (item != null && _curState == States.Dragging && be == States.Click)
+            if (item != null && _curState == States.Dragging && _state == States.Click)
             {
                 item.OnMouseUp();
                 XFItemClickResult result = GetClickResult(item);
                 // The click may have moved the panel on, such as into a modal.
-                if (be == States.Click)
-                    be = States.Idle;
-                if (be == States.Idle)
+                if (_state == States.Click)
+                    _state = States.Idle;
+                if (_state == States.Idle)
                     switch (result)
                     {
                         case XFItemClickResult.SlideLeft:
                         case XFItemClickResult.NewPanel:
                             if (RightPanel != null)
-                                be = States.SlideLeft;
+                                _state = States.SlideLeft;
                             break;
                         case XFItemClickResult.SlideRight:
                             if (LeftPanel != null)
-                                be = States.SlideRight;
+                                _state = States.SlideRight;
                             break;
                     }
-                if (item.ItemType == XFItemType.TextBox && be == States.Idle)
+                if (item.ItemType == XFItemType.TextBox && _state == States.Idle)
                 {
                     release();
                     _focused = item;
-                    be = States.Selected;
+                    _state = States.Selected;
                     item.OnFocus();
                 }
             }
-            if (be == States.Click)
-                be = States.Idle;
+            if (_state == States.Click)
+                _state = States.Idle;
             base.OnMouseUp(e);
             release();
         }

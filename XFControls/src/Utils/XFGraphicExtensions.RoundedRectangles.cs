@@ -57,7 +57,7 @@ namespace XFControls.Utils
     /// </summary>
     public static void DrawRoundedRectangle(this Graphics g, Color color, Rectangle rec, int radius, RoundedCorners corners)
     {
-      using (SolidBrush lightGreenBrush = new SolidBrush(color))
+      using (SolidBrush brush = new SolidBrush(color))
       {
         int x = rec.X;
         int y = rec.Y;
@@ -68,32 +68,32 @@ namespace XFControls.Utils
         Rectangle horizontal = new Rectangle(x, y + radius, rec.Width, rec.Height - diameter);
         Rectangle vertical = new Rectangle(x + radius, y, rec.Width - diameter, rec.Height);
 
-        g.FillRectangle(lightGreenBrush, horizontal);
-        g.FillRectangle(lightGreenBrush, vertical);
+        g.FillRectangle(brush, horizontal);
+        g.FillRectangle(brush, vertical);
 
         if ((corners & RoundedCorners.TopLeft) == RoundedCorners.TopLeft)
-          g.FillEllipse(lightGreenBrush, x, y, diameter, diameter);
+          g.FillEllipse(brush, x, y, diameter, diameter);
         else
-          g.FillRectangle(lightGreenBrush, x, y, diameter, diameter);
+          g.FillRectangle(brush, x, y, diameter, diameter);
 
         // The right and bottom corner cells are placed diameter+1 in from the edge, so they end
         // one pixel inside the rectangle.
         if ((corners & RoundedCorners.TopRight) == RoundedCorners.TopRight)
-          g.FillEllipse(lightGreenBrush, x + rec.Width - (diameter + 1), y, diameter, diameter);
+          g.FillEllipse(brush, x + rec.Width - (diameter + 1), y, diameter, diameter);
         else
-          g.FillRectangle(lightGreenBrush, x + rec.Width - (diameter + 1), y, diameter, diameter);
+          g.FillRectangle(brush, x + rec.Width - (diameter + 1), y, diameter, diameter);
 
         if ((corners & RoundedCorners.BottomLeft) == RoundedCorners.BottomLeft)
-          g.FillEllipse(lightGreenBrush, x, y + rec.Height - (diameter + 1), diameter, diameter);
+          g.FillEllipse(brush, x, y + rec.Height - (diameter + 1), diameter, diameter);
         else
-          g.FillRectangle(lightGreenBrush, x, y + rec.Height - (diameter + 1), diameter, diameter);
+          g.FillRectangle(brush, x, y + rec.Height - (diameter + 1), diameter, diameter);
 
         if ((corners & RoundedCorners.BottomRight) == RoundedCorners.BottomRight)
-          g.FillEllipse(lightGreenBrush, x + rec.Width - (diameter + 1),
+          g.FillEllipse(brush, x + rec.Width - (diameter + 1),
                                    y + rec.Height - (diameter + 1),
                     diameter, diameter);
         else
-          g.FillRectangle(lightGreenBrush, x + rec.Width - (diameter + 1), y + rec.Height - (diameter + 1), diameter, diameter);
+          g.FillRectangle(brush, x + rec.Width - (diameter + 1), y + rec.Height - (diameter + 1), diameter, diameter);
       }
     }
 

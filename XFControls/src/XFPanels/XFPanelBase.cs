@@ -32,7 +32,7 @@ namespace XFControls.XFPanels
         /// </summary>
         public int LocationX { get { return Location.X; } protected set { Location = new Point(value, 0); } }
         public int AlphaBarWidth {  get { if (_alphabar == null) return 0; return _alphabar.Width; } }
-        public States State { get { return be; } }
+        public States State { get { return _state; } }
         public PanelAttributes Attributes {  get; set; }
         public bool SavePanelAfterSlide { get; set; }
         public string PanelName {  get; set; }
@@ -47,7 +47,7 @@ namespace XFControls.XFPanels
         /// </summary>
         private const int _maxVelocity = 5000;
         protected XFPanelAlphabetBar _alphabar;
-        protected States be;
+        protected States _state;
         protected IXFItem _effect;
         protected bool _hasAnimation;
         protected bool _isAnimating;
@@ -228,7 +228,7 @@ namespace XFControls.XFPanels
 
             // The timer is re-enabled here because Deflate turns it off.
             _invalidateTimer.Enabled = true;
-            be = States.Idle;
+            _state = States.Idle;
             if (Parent != null)
                 ((XFPanelContainer) Parent).SetMainPanel(this);
             Invalidate();
@@ -245,9 +245,9 @@ namespace XFControls.XFPanels
             // Without a right panel, slide right instead of slide left.
             //By default, if it's Slide Left and there's no Right Panel, then the Panel become invisible and quick sliding are prohibited.
             if (RightPanel != null)
-                be = States.SlideLeft;
+                _state = States.SlideLeft;
             else if (LeftPanel != null)
-                be = States.SlideRight;
+                _state = States.SlideRight;
             panelSlide();
             Invalidate();
         }
@@ -392,7 +392,7 @@ namespace XFControls.XFPanels
             _modal = modal;
             modal.Parent = this;
             // The Modal state routes presses to the modal first.
-            be = States.Modal;
+            _state = States.Modal;
         }
 
         public virtual void DoSwipe(Point mouseDown, Point mouseUp)
@@ -487,7 +487,7 @@ namespace XFControls.XFPanels
 
                 // Kinetic scrolling is driven by painting. Each paint advances one frame, and the
                 // Invalidate in scrollKinetic requests the next paint.
-                if (be == States.KineticScroll)
+                if (_state == States.KineticScroll)
                     scrollKinetic();
             }
         }
@@ -782,7 +782,7 @@ namespace XFControls.XFPanels
             // The stopwatch times the first move sample from the moment of the press.
             _lastMove.Reset();
             _lastMove.Start();
-            switch (be)
+            switch (_state)
             {
                 case States.Modal:
                     if (isInModal(new Point(e.X, e.Y)))
@@ -797,7 +797,7 @@ namespace XFControls.XFPanels
                             _modal.State = XFModalState.Collapsing;
                         // A tap outside the modal starts the collapse, then runs the same press
                         // again as a normal tap.
-                        be = States.Idle;
+                        _state = States.Idle;
                         OnMouseDown(e);
                     }
                     break;
@@ -808,21 +808,21 @@ namespace XFControls.XFPanels
                         ((XFPanelContainer) Parent).UpdateNotification.Show &&
                         e.Y <= notHeight)//handle notification
                     {
-                        be = States.UpdateClick;
+                        _state = States.UpdateClick;
                     }
                     else if (AlphaPanel(e.X))
                     {
                         _alphabar.PanelMouseDown(e);
-                        be = States.AlphaPanel;
+                        _state = States.AlphaPanel;
                     }
                     else if (_effect != null)
                     {
-                        be = States.Effect;
+                        _state = States.Effect;
                         _effect.OnMouseDown(e.X, e.Y);
                     }
                     else
                     {
-                        be = States.Click;
+                        _state = States.Click;
                         _mouseDown = new Point(e.X, e.Y);
                         // Velocity and the last-position baseline start fresh with each press.
                         scrVelocity = Point.Empty;
@@ -836,14 +836,14 @@ namespace XFControls.XFPanels
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            switch (be)
+            switch (_state)
             {
                 case States.Click:
                     // Vertical movement is tested first, so a diagonal drag past the tolerance
                     // becomes a scroll rather than a swipe.
                     if (mouseMoveThreshold(e.Y, false))
                     {
-                        be = States.Scroll;
+                        _state = States.Scroll;
                         // offset is the distance between the finger and the content origin in
                         // screen coordinates. In the Scroll state the new origin is the finger
                         // position minus offset, which keeps the content under the finger.
@@ -856,13 +856,13 @@ namespace XFControls.XFPanels
                     else if (mouseMoveThreshold(e.X, true))
                     {
                         // swipe
-                        be = States.Swipe;
+                        _state = States.Swipe;
                     }
                     break;
                 case States.Swipe:
                     if (mouseMoveThreshold(e.Y, false))
                     {
-                        be = States.Scroll;
+                        _state = States.Scroll;
                         int y = PointToScreen(new Point(0, e.Y)).Y - VirtualLocation.Y;
                         // #IMPORTANT
                         int x = PointToScreen(new Point(e.X, 0)).X - VirtualLocation.X;
@@ -917,7 +917,7 @@ namespace XFControls.XFPanels
                 case States.Effect:
                     if (_effect == null)
                     {
-                        be = States.Idle;
+                        _state = States.Idle;
                         return;
                     }
                     _effect.OnMouseMove(e.X, e.Y);
@@ -955,7 +955,7 @@ namespace XFControls.XFPanels
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
-            switch (be)
+            switch (_state)
             {
                 case States.UpdateClick:
                     // The tap target for closing is the rightmost notHeight pixels, a square as
@@ -966,8 +966,8 @@ namespace XFControls.XFPanels
                         ((XFPanelContainer) Parent).UpdateNotification.OnClick();
                     // OnClick may already have moved the panel to another state, so Idle is set
                     // only when no such change happened.
-                    if (be == States.UpdateClick)
-                        be = States.Idle;
+                    if (_state == States.UpdateClick)
+                        _state = States.Idle;
                     break;
                 case States.Modal:
                     switch (_modal.GetClickResult())
@@ -982,25 +982,25 @@ namespace XFControls.XFPanels
                         ((IXFModalReceiveMouse) _modal).SendMouseUp(e.X, e.Y);
                     break;
                 case States.Swipe:
-                    be = States.Idle;
+                    _state = States.Idle;
                     DoSwipe(_mouseDown, new Point(e.X, e.Y));
                     // DoSwipe may put the panel into another state, such as a slide. Running the
                     // release again lets that state handle it.
-                    if (be != States.Idle)
+                    if (_state != States.Idle)
                         OnMouseUp(e);
                     break;
                 case States.AlphaPanel:
                     _alphabar.PanelMouseUp(e);
-                    be = States.Idle;
+                    _state = States.Idle;
                     break;
                 case States.Effect:
                     _effect.OnMouseUp();
-                    be = States.Idle;
+                    _state = States.Idle;
                     break;
                 case States.Scroll:
                     // Resetting time restores full speed for the new glide.
                     time = 0;
-                    be = States.KineticScroll;
+                    _state = States.KineticScroll;
                     SetupScrVelocity();
                     scrollKinetic();
                     break;
@@ -1071,7 +1071,7 @@ namespace XFControls.XFPanels
             // The neighbour is set to Busy, which no mouse handler handles, so it ignores input
             // during the slide. The height is raised to the screen height to match the slide
             // buffer.
-            RightPanel.be = States.Busy;
+            RightPanel._state = States.Busy;
             if (Height < Screen.PrimaryScreen.WorkingArea.Height)
                 Height = Screen.PrimaryScreen.WorkingArea.Height;
             panelSlide();
@@ -1080,7 +1080,7 @@ namespace XFControls.XFPanels
         protected void prepSlideRight()
         {
             // Requires LeftPanel to be set.
-            LeftPanel.be = States.Busy;
+            LeftPanel._state = States.Busy;
             if (Height < Screen.PrimaryScreen.WorkingArea.Height)
                 Height = Screen.PrimaryScreen.WorkingArea.Height;
             panelSlide();
@@ -1176,7 +1176,7 @@ namespace XFControls.XFPanels
             // While in Swipe, vertical movement must exceed an eighth of the screen height before
             // it turns into a scroll. On a 320 px screen that is 40 px, compared with the normal
             // tolerance.
-            return be == States.Swipe ? dbl_a > Screen.PrimaryScreen.WorkingArea.Height >> 3 : dbl_a > tolerance;
+            return _state == States.Swipe ? dbl_a > Screen.PrimaryScreen.WorkingArea.Height >> 3 : dbl_a > tolerance;
         }
 
         private bool isInModal(Point point)
@@ -1195,7 +1195,7 @@ namespace XFControls.XFPanels
             visibleHeight = 0;
             LocationX = 0;
             VirtualLocation = new Point(Location.X, Location.Y);
-            be = States.Idle;
+            _state = States.Idle;
             SavePanelAfterSlide = false;
             _hasAnimation = false;
             _scrollBarX = -1;
@@ -1312,7 +1312,7 @@ namespace XFControls.XFPanels
             // past the top can settle.
             if (velocityX + velocityY <= 0 && !scrollTooHigh(VirtualLocation.X) && !scrollTooHigh(VirtualLocation.Y))
             {
-                be = States.Idle;
+                _state = States.Idle;
                 Invalidate();
             }
             else
@@ -1402,7 +1402,7 @@ namespace XFControls.XFPanels
             while (true)
             {
                 int step;
-                switch (be)
+                switch (_state)
                 {
                     case States.SlideLeft:
                         // Each frame moves a third of what is left of the slide. With Width 240,
@@ -1411,7 +1411,7 @@ namespace XFControls.XFPanels
                         step = (Width + slideX)/3;
                         if (RightPanel == null)
                         {
-                            be = States.Idle;
+                            _state = States.Idle;
                             if (_slideBuffer != null) _slideBuffer.Dispose();
                             _slideBuffer = null;
                             return;
@@ -1419,7 +1419,7 @@ namespace XFControls.XFPanels
                         slideX -= step;
                         if (2 > step)
                         {
-                            be = States.Idle;
+                            _state = States.Idle;
                             RightPanel.LocationX = 0;
                             // The incoming neighbour takes x = 0, and this panel is parked one
                             // width to the right.
@@ -1438,7 +1438,7 @@ namespace XFControls.XFPanels
                         step = Math.Abs(slideX)/3;
                         if (LeftPanel == null)
                         {
-                            be = States.Idle;
+                            _state = States.Idle;
                             if (_slideBuffer != null) _slideBuffer.Dispose();
                             _slideBuffer = null;
                             return;
@@ -1446,7 +1446,7 @@ namespace XFControls.XFPanels
                         slideX += step;
                         if (2 > step)
                         {
-                            be = States.Idle;
+                            _state = States.Idle;
                             LeftPanel.LocationX = 0;
                             LocationX = Width;
                             LeftPanel.FinishSlide();
@@ -1470,10 +1470,10 @@ namespace XFControls.XFPanels
         private void InstaSlide()
         {
             CleanUp();
-            switch (be)
+            switch (_state)
             {
                 case States.SlideLeft:
-                    be = States.Idle;
+                    _state = States.Idle;
                     RightPanel.LocationX = 0;
                     LocationX = Width;
                     RightPanel.FinishSlide();
@@ -1482,7 +1482,7 @@ namespace XFControls.XFPanels
                     _slideBuffer = null;
                     break;
                 case States.SlideRight:
-                    be = States.Idle;
+                    _state = States.Idle;
 
                     LeftPanel.LocationX = 0;
                     LocationX = Width;
@@ -1502,7 +1502,7 @@ namespace XFControls.XFPanels
             // right. slideX starts at 0 for a left slide and at -Width for a right slide.
             _slideBuffer = XFBitmapFactory.GetBitmap(Width*2, Screen.PrimaryScreen.WorkingArea.Height);
 
-            switch (be)
+            switch (_state)
             {
                 case States.SlideLeft:
                     if (RightPanel == null)
@@ -1593,7 +1593,7 @@ namespace XFControls.XFPanels
                 Dispose();
                 return;
             }
-            be = States.Destroy;
+            _state = States.Destroy;
             if (disposing && (components != null))
             {
                 components.Dispose();
