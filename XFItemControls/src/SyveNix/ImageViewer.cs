@@ -124,7 +124,7 @@ namespace SyveNix
             {
                 XFWorkerGeneric loadingWorker = new XFWorkerGeneric();
                 loadingWorker.Work += new EventHandler(this.DownloadImage);
-                this._loading = new XFItemLoading((IXFItemLoadingWorker)loadingWorker);
+                this._loading = new XFItemLoading(loadingWorker);
                 this._loading.Parent = image;
                 this._loading.DoWork();
             }

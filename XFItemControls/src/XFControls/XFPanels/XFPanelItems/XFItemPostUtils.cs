@@ -25,7 +25,7 @@ namespace XFControls.XFPanels.XFPanelItems {
             // 5, width 480 becomes 480 - (45 + 10 + 5) = 420.
             int currX = x + (Style.PaddingLeft * 2) + _pictureWidth;
             int currY = (y + Style.PaddingTop);
-            width -= (int)(_pictureWidth + (Style.PaddingLeft * 2) + Style.PaddingRight);
+            width -= _pictureWidth + (Style.PaddingLeft * 2) + Style.PaddingRight;
 
             // Each step moves currY down by reference. The returned value is the item's bottom
             // edge.
@@ -39,7 +39,7 @@ namespace XFControls.XFPanels.XFPanelItems {
         public static int ItemGetPicturesHeight(XFItemPost item, Graphics g, int x, int y, int width, XFItemStyle Style, FBPost Post, ref Rectangle commentsRec, ref Rectangle likesRec) {
             int currX = x + (Style.PaddingLeft * 2) + _pictureWidth;
             int currY = (y + Style.PaddingTop);
-            width -= (int)(_pictureWidth + (Style.PaddingLeft * 2) + Style.PaddingRight);
+            width -= _pictureWidth + (Style.PaddingLeft * 2) + Style.PaddingRight;
 
             writeFromTo(Post, Style, currX, ref currY, width, g);
             writeName(Post, Style, currX, ref currY, width, g);
@@ -54,7 +54,7 @@ namespace XFControls.XFPanels.XFPanelItems {
         public static int ItemPaintMessage(XFItemPost item, Graphics g, int x, int y, int width, XFItemStyle Style, FBPost Post, ref Rectangle commentsRec, ref Rectangle likesRec) {
             int currX = x + (Style.PaddingLeft * 2) + _pictureWidth;
             int currY = (y + Style.PaddingTop);
-            width -= (int)(_pictureWidth + (Style.PaddingLeft * 2) + Style.PaddingRight);
+            width -= _pictureWidth + (Style.PaddingLeft * 2) + Style.PaddingRight;
             drawPosterImage(item, g, Style, Post);
             writeFromTo(Post, Style, currX, ref currY, width, g);
             writeMessage(Post, Style, currX, ref currY, width, g);
@@ -66,7 +66,7 @@ namespace XFControls.XFPanels.XFPanelItems {
         public static int ItemPaintPictures(XFItemPost item, Graphics g, int x, int y, int width, XFItemStyle Style, FBPost Post, ref Rectangle commentsRec, ref Rectangle likesRec) {
             int currX = x + (Style.PaddingLeft * 2) + _pictureWidth;
             int currY = (y + Style.PaddingTop);
-            width -= (int)(_pictureWidth + (Style.PaddingLeft * 2) + Style.PaddingRight);
+            width -= _pictureWidth + (Style.PaddingLeft * 2) + Style.PaddingRight;
             drawPosterImage(item, g, Style, Post);
             writeFromTo(Post, Style, currX, ref currY, width, g);
 
@@ -110,17 +110,17 @@ namespace XFControls.XFPanels.XFPanelItems {
             }
 
             if (Post.to != null && Post.to.data.Count > 0) {
-                string ss = ">";
-                string SS = "";
+                string arrow = ">";
+                string written = "";
                 using (var brush = new SolidBrush(Color.Black)) {
-                    g.DrawString(ss, Style.TextFont, brush, currX, currY);
+                    g.DrawString(arrow, Style.TextFont, brush, currX, currY);
                 }
-                currX += (int)g.MeasureString(ss, Style.TextFont).Width + _lineSpace;
+                currX += (int)g.MeasureString(arrow, Style.TextFont).Width + _lineSpace;
 
                 for (int i = 0; i < Post.to.data.Count; i++) {
-                    var from = Post.to.data[i];
+                    var recipient = Post.to.data[i];
 
-                    string str = from.name;
+                    string str = recipient.name;
                     if (i < Post.to.data.Count - 1) str += ", ";
 
                     using (SolidBrush brush = new SolidBrush(Color.Navy)) {
@@ -132,14 +132,14 @@ namespace XFControls.XFPanels.XFPanelItems {
                             // Only when no recipient has been written yet is that name drawn
                             // shortened with an ellipsis.
                             if (newCurrX > right) {
-                                if (string.IsNullOrEmpty(SS) && currX < right)
+                                if (string.IsNullOrEmpty(written) && currX < right)
                                     g.DrawString(XFControlUtils.EllipsisWord(right - currX, str, Font), Font, brush, currX, currY);
                                 Font.Dispose();
                                 break;
                             }
                             g.DrawString(str, Font, brush, currX, currY);
                             currX = newCurrX;
-                            SS += str;
+                            written += str;
                             Font.Dispose();
                         }
                     }
