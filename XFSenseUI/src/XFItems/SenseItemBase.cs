@@ -53,8 +53,8 @@ namespace XFSenseUI.XFItems
         /// </summary>
         protected int CalcRecs(int rightPadding)
         {
-            int m_h = _iconSize + Style.PaddingBottom + Style.PaddingTop;
-            int height = Style.PaddingTop;;
+            int minHeight = _iconSize + Style.PaddingBottom + Style.PaddingTop;
+            int height = Style.PaddingTop;
             int cw = GetWidth() - rightPadding;
 
             int l = Style.PaddingLeft + rightPadding;
@@ -96,7 +96,7 @@ namespace XFSenseUI.XFItems
 
             height += Style.PaddingBottom;
 
-            return (height < m_h ? m_h : height);
+            return (height < minHeight ? minHeight : height);
         }
         #endregion
     }

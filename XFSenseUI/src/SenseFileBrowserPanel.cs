@@ -83,25 +83,25 @@ namespace XFSenseUI
         /// </summary>
         public SenseFileBrowserPanel SetStartPath(string path)
         {
-            SenseFileBrowserPanel crt = this;
-            string cdir = "\\";
+            SenseFileBrowserPanel current = this;
+            string currentPath = "\\";
 
             string[] dirs = path.Split('\\', '/');
             foreach (string dir in dirs)
             {
                 if (!string.IsNullOrEmpty(dir))
                 {
-                    cdir += dir + "\\";
-                    SenseFileBrowserPanel n = new SenseFileBrowserPanel(cdir) { Filter = Filter, Attributes = Attributes };
+                    currentPath += dir + "\\";
+                    SenseFileBrowserPanel next = new SenseFileBrowserPanel(currentPath) { Filter = Filter, Attributes = Attributes };
                     XFItemBackHeader header = new XFItemBackHeader();
 
-                    n.AddHeaderItem(header);
-                    crt.SetRightPanel(n);
-                    crt = n;
+                    next.AddHeaderItem(header);
+                    current.SetRightPanel(next);
+                    current = next;
                 }
             }
 
-            return crt;
+            return current;
         }
 
         public string Filter { get; set; }

@@ -61,9 +61,9 @@ namespace XFSenseUI.XFItems
             int w = Parent == null ? System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width : Parent.Width;
 
             // Centres the image. For example, (480 / 2) - (400 / 2) = 40.
-            int dex = (w / 2) - (rec.Width / 2);
+            int imageX = (w / 2) - (rec.Width / 2);
 
-            XFGraphics.DrawUIAlphaChannel(this, "menu", g, new Rectangle(dex, y, rec.Width, rec.Height));
+            XFGraphics.DrawUIAlphaChannel(this, "menu", g, new Rectangle(imageX, y, rec.Width, rec.Height));
 
             // The list is painted into a white off-screen bitmap sized by MainPanel.Width and
             // _height, then copied at the padding offset from the given position.

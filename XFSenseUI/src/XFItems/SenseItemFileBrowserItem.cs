@@ -17,11 +17,10 @@ namespace XFSenseUI.XFItems
         /// </summary>
         public static SenseItemFileBrowserItem CreateUpOneLevel()
         {
-            var item = new SenseItemFileBrowserItem("..")
+            return new SenseItemFileBrowserItem("..")
             {
                 Type = FileBrowserItemType.UpOneLevel
             };
-            return item;
         }
 	
         private SenseItemFileBrowserItem(string path)
